@@ -1,0 +1,37 @@
+#!/usr/bin/env bash
+# Stand-in for an Active Directory domain controller: Debian's slapd on 127.0.0.1:389 with
+# exchange.schema, rootdse.ldif and seed.ldif (slapd.conf). Mono's DirectoryEntry takes the host from
+# the path (LDAP://RootDSE, LDAP://<naming context>), so those names are pointed at 127.0.0.1, and the
+# machine joins the domain (its DNS domain name, which GetCAS appends to the server's name).
+# Needs root (port 389, /etc/hosts). "setup.sh" loads the data and starts slapd;
+# "setup.sh stop" and "setup.sh start" stop and start it again over the same data.
+set -euo pipefail
+cd "$(dirname "$0")"
+DATA=/tmp/ldap-stub
+
+stop() {
+	if [ -f $DATA/slapd.pid ]; then
+		kill "$(cat $DATA/slapd.pid)" 2>/dev/null || true
+		while [ -f $DATA/slapd.pid ]; do sleep 0.1; done
+	fi
+}
+
+start() {
+	slapd -f slapd.conf -h ldap://127.0.0.1:389/
+	until ldapsearch -x -H ldap://127.0.0.1 -s base -b "" >/dev/null 2>&1; do sleep 0.1; done
+}
+
+case "${1:-}" in
+	stop) stop ;;
+	start) start ;;
+	*)
+		# The packaged instance, if the install started it, holds port 389.
+		service slapd stop >/dev/null 2>&1 || true
+		stop
+		rm -rf $DATA && mkdir -p $DATA
+		slapadd -f slapd.conf -l seed.ldif
+		grep -q '^127.0.0.1 RootDSE ' /etc/hosts ||
+			echo '127.0.0.1 RootDSE DC=corp,DC=local CN=Configuration,DC=corp,DC=local' >> /etc/hosts
+		domainname corp.local
+		start ;;
+esac
