@@ -154,7 +154,6 @@ public class ItemType {
     [XmlIgnore] public bool HasAttachmentsSpecified;
     [XmlElement("ExtendedProperty")]
     public ExtendedPropertyType[] ExtendedProperty;
-    [XmlElement(DataType = "language")]
     public string Culture;
     public string LastModifiedName;
     public DateTime LastModifiedTime;
@@ -308,7 +307,6 @@ public class ContactItemType : ItemType {
     public string AssistantName;
     public DateTime Birthday;
     [XmlIgnore] public bool BirthdaySpecified;
-    [XmlElement(DataType = "anyURI")]
     public string BusinessHomePage;
     [XmlArrayItem("String", IsNullable = false)]
     public string[] Children;
