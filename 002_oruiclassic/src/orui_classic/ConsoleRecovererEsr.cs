@@ -1084,7 +1084,7 @@ namespace orui_classic
                             }
                             catch (Exception ex)
                             {
-                                WriteText(Inst.Resource("App/Resources/DllStrings/" + Inst.CurrentProduct + "/InvalitOutDirParametr", "Invalid value in the {0} parameter. The path to specified directory is incorrect or directory does not exist."));
+                                WriteText(string.Format(Inst.Resource("App/Resources/DllStrings/" + Inst.CurrentProduct + "/InvalitOutDirParametr", "Invalid value in the {0} parameter. The path to specified directory is incorrect or directory does not exist."), _OutDir));
                                 Inst.Log(Installation.LogType.error, "[ConsoleRecovererEsr] CreateOutDir error. " + ex.StackTrace + "  " + ex.Message);
                                 _esrResult = 3;
                                 _operationCompleted = true;
@@ -1900,14 +1900,9 @@ namespace orui_classic
                         {
                             return string.Empty;
                         }
-                        // A date is returned only when the other end of the range is also set. The
-                        // start date depends on DateTo and the end date on DateFrom, so that a
-                        // single date reads as empty and is reported by StartSearch.
-                        if (_searchFields.DateTo != DateTime.MinValue)
-                        {
-                            return _searchFields.DateFrom.ToString("dd.MM.yyyy");
-                        }
-                        return string.Empty;
+                        // Each date depends only on its own flag, so that a single date is
+                        // reported by StartSearch.
+                        return _searchFields.DateFrom.ToString("dd.MM.yyyy");
                     }
                 case SearchField.DateTo:
                     {
@@ -1915,11 +1910,7 @@ namespace orui_classic
                         {
                             return string.Empty;
                         }
-                        if(_searchFields.DateFrom != DateTime.MinValue)
-                        {
-                            return _searchFields.DateTo.ToString("dd.MM.yyyy");
-                        }
-                        return string.Empty;
+                        return _searchFields.DateTo.ToString("dd.MM.yyyy");
                     }
                 case SearchField.HasAttach:
                     {

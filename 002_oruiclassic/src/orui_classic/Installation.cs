@@ -1,0 +1,72 @@
+namespace orui_classic
+{
+    using System;
+    using System.IO;
+    using System.Xml;
+
+    /// <summary>
+    /// The program's installation: its settings file orui_classic.xml beside the program (the
+    /// current product, and resource texts that replace the defaults the code passes), and its log.
+    /// </summary>
+    public class Installation
+    {
+        public enum LogType
+        {
+            info,
+            error,
+            warning
+        }
+
+        private static readonly object _logLock = new object();
+        private readonly XmlDocument _settings = new XmlDocument();
+
+        public Installation()
+        {
+            _settings.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "orui_classic.xml"));
+        }
+
+        /// <summary>The product this installation runs, e.g. "esr".</summary>
+        public string CurrentProduct
+        {
+            get { return Resource("App/CurrentProduct", ""); }
+        }
+
+        /// <summary>The text at the settings' XPath, or the default text when there is none.</summary>
+        public string Resource(string xpath, string defaultText)
+        {
+            XmlNode node = _settings.SelectSingleNode(xpath);
+            return node != null ? node.InnerText : defaultText;
+        }
+
+        /// <summary>Appends a line to orui_classic.log in the user's local application data; never throws.</summary>
+        public void Log(LogType type, string text)
+        {
+            try
+            {
+                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "orui_classic");
+                Directory.CreateDirectory(folder);
+                lock (_logLock)
+                {
+                    File.AppendAllText(Path.Combine(folder, "orui_classic.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " [" + type + "] " + text + Environment.NewLine);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>The name with each character that a file name may not hold replaced by '_'.</summary>
+        public static string GetValidateFileName(string name)
+        {
+            foreach (char c in Path.GetInvalidFileNameChars())
+            {
+                name = name.Replace(c, '_');
+            }
+            foreach (char c in "\\/:*?\"<>|")
+            {
+                name = name.Replace(c, '_');
+            }
+            return name;
+        }
+    }
+}
