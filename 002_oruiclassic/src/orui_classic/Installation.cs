@@ -3,6 +3,7 @@ namespace orui_classic
     using System;
     using System.IO;
     using System.Xml;
+    using System.Xml.XPath;
 
     /// <summary>
     /// The program's installation: its settings file orui_classic.xml beside the program (the
@@ -31,11 +32,46 @@ namespace orui_classic
             get { return Resource("App/CurrentProduct", ""); }
         }
 
-        /// <summary>The text at the settings' XPath, or the default text when there is none.</summary>
+        /// <summary>Language of the report's dates: en, de, fr, es, it, pt or cn.</summary>
+        public static string CurrentLanguage = "en";
+
+        /// <summary>The program's data folder in the user's local application data; the log and the reports go there.</summary>
+        public string AppDataPath
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "orui_classic"); }
+        }
+
+        /// <summary>Whether the installation holds several products; this one runs CurrentProduct alone.</summary>
+        public bool IsSuite
+        {
+            get { return false; }
+        }
+
+        /// <summary>The folder of the product's log files.</summary>
+        public string GetProductFolder()
+        {
+            return AppDataPath;
+        }
+
+        /// <summary>The folder of the product's recovery DLLs: the program's folder.</summary>
+        public string ProductPath(string product)
+        {
+            return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+        }
+
+        /// <summary>The text at the settings' XPath, or the default text when there is none
+        /// (also when the key is no XPath, such as a recovery DLL's own text).</summary>
         public string Resource(string xpath, string defaultText)
         {
-            XmlNode node = _settings.SelectSingleNode(xpath);
-            return node != null ? node.InnerText : defaultText;
+            try
+            {
+                XmlNode node = _settings.SelectSingleNode(xpath);
+                return node != null ? node.InnerText : defaultText;
+            }
+            catch (XPathException)
+            {
+                return defaultText;
+            }
         }
 
         /// <summary>Appends a line to orui_classic.log in the user's local application data; never throws.</summary>
@@ -43,7 +79,7 @@ namespace orui_classic
         {
             try
             {
-                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "orui_classic");
+                string folder = GetProductFolder();
                 Directory.CreateDirectory(folder);
                 lock (_logLock)
                 {
