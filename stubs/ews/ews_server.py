@@ -68,7 +68,7 @@ ITEM_ORDER = ('MimeContent ItemId ParentFolderId ItemClass Subject Sensitivity B
               'DateTimeSent DateTimeCreated ResponseObjects ReminderDueBy ReminderIsSet ReminderNextTime '
               'ReminderMinutesBeforeStart DisplayCc DisplayTo HasAttachments ExtendedProperty').split()
 ITEM_RANK = {n: i for i, n in enumerate(ITEM_ORDER)}
-SERVER_FIELDS = ('ItemClass', 'DateTimeReceived', 'DateTimeSent', 'DateTimeCreated', 'DisplayTo', 'DisplayCc',
+SERVER_FIELDS = ('ItemClass', 'Importance', 'Sensitivity', 'DateTimeReceived', 'DateTimeSent', 'DateTimeCreated', 'DisplayTo', 'DisplayCc',
                  'HasAttachments', 'Size')
 # MAPI tags that mirror an item field.
 TAG_FIELDS = {0x001A: 'ItemClass', 0x0037: 'Subject', 0x0E04: 'DisplayTo', 0x0E03: 'DisplayCc', 0x3007: 'DateTimeCreated',
@@ -237,6 +237,7 @@ class Item(Versioned):
         has_attachments = any(not a.inline for a in self.attachments)
         sender = self.field('Sender', self.field('From'))
         return {'ItemClass': self.value('ItemClass') or DEFAULT_CLASS.get(self.kind, 'IPM'), 'Subject': self.value('Subject'),
+                'Importance': self.value('Importance') or 'Normal', 'Sensitivity': self.value('Sensitivity') or 'Normal',
                 'DateTimeCreated': stored(0x3007, self.created), 'DateTimeReceived': stored(0x0E06, self.created),
                 'DateTimeSent': stored(0x0039, self.created), 'DisplayTo': self.names('ToRecipients'),
                 'DisplayCc': self.names('CcRecipients'), 'HasAttachments': 'true' if has_attachments else 'false',
