@@ -1,6 +1,7 @@
 namespace orui_classic
 {
     using System;
+    using System.Windows.Forms;
 
     internal static class Program
     {
@@ -16,7 +17,8 @@ namespace orui_classic
         {
             if (args.Length == 0)
             {
-                // The wizard window opens here (issue 10).
+                // No activation key: the demo licence.
+                Application.Run(new MainForm(new Installation(), LicenseVersion.Demo));
                 return 0;
             }
             ConsoleRecoverer recoverer = new ConsoleRecovererEsr(args);
