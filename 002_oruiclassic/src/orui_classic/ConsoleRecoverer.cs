@@ -1,7 +1,9 @@
 namespace orui_classic
 {
+    using System;
     using System.Collections.Generic;
     using System.IO;
+    using ORDllWrapper;
 
     public enum ConsoleResult
     {
@@ -65,16 +67,17 @@ namespace orui_classic
         }
 
         /// <summary>
-        /// Reads the switches of a recovery without /auto. That recovery, through the product's
-        /// recovery wrapper (C10), comes with the wizard (issue 10); until then no switch is known.
+        /// Reads the switches of a recovery without /auto: it knows none, the files alone are
+        /// recovered through the product's recovery wrapper.
         /// </summary>
         protected ConsoleResult ProcessParams(ref string[] args, ref int startParametr)
         {
             if (startParametr < args.Length)
             {
                 Program.ErrorParametr = args[startParametr];
+                return ConsoleResult.BadParametr;
             }
-            return ConsoleResult.BadParametr;
+            return ConsoleResult.OK;
         }
 
         public virtual ConsoleResult CheckCmdParams(bool initConsole)
@@ -89,10 +92,34 @@ namespace orui_classic
             return ProcessParams(ref args, ref startParametr);
         }
 
-        /// <summary>Runs the recovery that ProcessParams read (C10, with the wizard) and returns the exit code.</summary>
+        /// <summary>
+        /// Recovers each file through the product's recovery wrapper into its default output folder,
+        /// printing the wrapper's report texts and each file's result. Returns the result code of the
+        /// first file that failed, else 0.
+        /// </summary>
         public virtual int StartRecover()
         {
-            return 3;
+            ORWrapper wrapper = new ORWrapper(Inst, Inst.CurrentProduct, License);
+            wrapper.Report += Console.WriteLine;
+            wrapper.Log += text => Inst.Log(Installation.LogType.info, "Wrapper: " + text);
+            int result = ORRetCodeAnalyzer.Success;
+            foreach (string file in _FilePaths)
+            {
+                string resultPath;
+                string[] associatedFiles;
+                ORWrapper.RecoveryResults results;
+                string error;
+                int code = wrapper.Recover(file, Recoverer.DefaultOutputFolder(file), out resultPath, out associatedFiles, out results, out error);
+                string text = "";
+                bool isSuccess = false;
+                ORRetCodeAnalyzer.GetCodeInfo(code, Inst, ref text, ref isSuccess);
+                Console.WriteLine(file + ": " + text + " " + (isSuccess ? resultPath : error));
+                if (result == ORRetCodeAnalyzer.Success)
+                {
+                    result = code;
+                }
+            }
+            return result;
         }
     }
 }
