@@ -69,7 +69,7 @@ ITEM_ORDER = ('MimeContent ItemId ParentFolderId ItemClass Subject Sensitivity B
               'ReminderMinutesBeforeStart DisplayCc DisplayTo HasAttachments ExtendedProperty').split()
 ITEM_RANK = {n: i for i, n in enumerate(ITEM_ORDER)}
 SERVER_FIELDS = ('ItemClass', 'Importance', 'Sensitivity', 'DateTimeReceived', 'DateTimeSent', 'DateTimeCreated', 'DisplayTo', 'DisplayCc',
-                 'HasAttachments', 'Size')
+                 'HasAttachments', 'Size', 'TimeZone')
 # MAPI tags that mirror an item field.
 TAG_FIELDS = {0x001A: 'ItemClass', 0x0037: 'Subject', 0x0E04: 'DisplayTo', 0x0E03: 'DisplayCc', 0x3007: 'DateTimeCreated',
               0x0039: 'DateTimeSent', 0x0E06: 'DateTimeReceived', 0x0E1B: 'HasAttachments', 0x0E08: 'Size',
@@ -235,7 +235,7 @@ class Item(Versioned):
             p = self.props.get(('tag', tag))
             return p[1] if p else default
         has_attachments = any(not a.inline for a in self.attachments)
-        sender = self.field('Sender', self.field('From'))
+        sender, zone = self.field('Sender', self.field('From')), self.field('StartTimeZone')
         return {'ItemClass': self.value('ItemClass') or DEFAULT_CLASS.get(self.kind, 'IPM'), 'Subject': self.value('Subject'),
                 'Importance': self.value('Importance') or 'Normal', 'Sensitivity': self.value('Sensitivity') or 'Normal',
                 'DateTimeCreated': stored(0x3007, self.created), 'DateTimeReceived': stored(0x0E06, self.created),
@@ -243,7 +243,8 @@ class Item(Versioned):
                 'DisplayCc': self.names('CcRecipients'), 'HasAttachments': 'true' if has_attachments else 'false',
                 'Size': str(sum(len(ET.tostring(f)) for f in self.fields) + sum(a.size() for a in self.attachments)),
                 'SenderName': text(child(sender, 'Mailbox'), 'Name', ''),
-                'MessageFlags': str((1 if self.value('IsRead') == 'true' else 0) | (0x10 if has_attachments else 0))}
+                'MessageFlags': str((1 if self.value('IsRead') == 'true' else 0) | (0x10 if has_attachments else 0)),
+                'TimeZone': TIME_ZONES.get(zone.get('Id'), '') if zone is not None else ''}
 
     def props_for(self, uris):
         out, seen, d = [], set(), self.derived()

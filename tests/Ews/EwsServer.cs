@@ -11,7 +11,7 @@ namespace Tests.Ews
     /// <summary>
     /// Starts the EWS stand-in (stubs/ews/ews_server.py, seeded from stubs/ews/seed.xml) on port 443 for the
     /// tests of this collection and stops it after them. The machine must trust its certificate
-    /// (stubs/ews/make_cert.sh, run by .ci/run).
+    /// (stubs/ews/setup.sh, run by .ci/run).
     /// </summary>
     public class EwsServerFixture : IDisposable
     {
