@@ -155,10 +155,6 @@ class Col:
         return self.typ in ('char', 'varchar', 'nchar', 'nvarchar')
 
 
-def declen(prec):
-    return 5 if prec < 10 else 9 if prec < 20 else 13 if prec < 29 else 17
-
-
 def timelen(scale):
     return 3 if scale < 3 else 4 if scale < 5 else 5
 
@@ -168,7 +164,7 @@ def type_info(c):
     if t in FIX:
         return bytes([NOTNULL[t]]) if not c.null and t in NOTNULL else bytes(FIX[t])
     if t in ('decimal', 'numeric'):
-        return bytes([0x6A if t == 'decimal' else 0x6C, declen(c.prec), c.prec, c.scale])
+        return bytes([0x6A if t == 'decimal' else 0x6C, 17, c.prec, c.scale])   # SqlClient writes 17-byte decimals
     if t in DT:
         return bytes([DT[t]]) + (bytes([c.scale]) if t != 'date' else b'')
     ml = 0xFFFF if c.length < 0 else c.length * (2 if t[0] == 'n' else 1)
@@ -190,8 +186,8 @@ def encode(c, v):
     if t in ('decimal', 'numeric'):
         if v is None:
             return b'\0'
-        n, i = declen(c.prec), int((Decimal(v) * 10 ** c.scale).to_integral_value())
-        return bytes([n, 1 if i >= 0 else 0]) + abs(i).to_bytes(n - 1, 'little')
+        i = int((Decimal(v) * 10 ** c.scale).to_integral_value())
+        return bytes([17, 1 if i >= 0 else 0]) + abs(i).to_bytes(16, 'little')
     if t in DT:
         if v is None:
             return b'\0'
@@ -768,7 +764,7 @@ def q_tran(sess, m):
 
 
 def q_tablecoll(sess, m):
-    db, o = sess.resolve(unq(m.group(1)), ('U',))
+    db, o = Session(sess.login, SERVER.db(parts(m.group(1))[-1]) if m.group(1) else sess.db).resolve(unq(m.group(2)), ('U',))
     cols = [I('colid'), S('name'), Col('tds_collation', 'binary', 5), S('collation_name')]
     return cols, [(c.id, c.name, COLL if c.text() else None, (c.collation or COLL_NAME) if c.text() else None) for c in o.cols]
 
@@ -792,7 +788,7 @@ SELECTS = [(P(p), f) for p, f in [
     (r"SELECT column_id, ~name, ~definition FROM sys\.computed_columns WHERE object_id = (\d+)", q_comp),
     (r"select name, ~collation_name from sys\.columns where object_id = (\d+) and collation_name is not null", q_coll),
     (r"select @@trancount", q_tran),
-    (r"exec(?:ute)? \S*?\.\.sp_tablecollations_\d+ {L}", q_tablecoll),
+    (r"exec(?:ute)? (\S*?)\.\.sp_tablecollations_\d+ {L}", q_tablecoll),
 ]]
 
 
@@ -1166,6 +1162,8 @@ def bulk_load(sess, data, out):
             v, p = decode(c, data, p)
             row.append(v)
         rows.append(row)
+    if data[p:p + 1] != b'\xfd':
+        raise SqlErr(4804, 'While reading current row from host, a premature end-of-message was encountered.')
     count = insert(sess, db, t, names[:len(cols)], rows)
     out.done(0x10, count, 0xF0)
 

@@ -448,7 +448,9 @@ namespace injector.sqlwrapper
             try
             {
                 DataTable schemaTable = GetTableShema(dbName, tableName);
-                DataTable _table = new DataTable(tableName.FullNameSQL);
+                // The bulk copy opens its own connection on the connection string's database, so the
+                // destination names the database too.
+                DataTable _table = new DataTable(String.Format("[{0}].{1}", EscapeIdentifier(dbName), tableName.FullNameSQL));
                 foreach (DataRow row in schemaTable.Rows)
                 {
                     try

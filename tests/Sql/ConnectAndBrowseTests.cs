@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using System.Linq;
+using AsyncClient.DataTypes.Enums;
+using AsyncClient.DataTypes.Full;
+using injector;
+using injector.sqlwrapper;
+using Xunit;
+
+namespace Tests.Sql
+{
+    [Collection("SQL Server stand-in")]
+    public class ConnectAndBrowseTests
+    {
+        const string User = SqlServerFixture.User, Password = SqlServerFixture.Password;
+
+        static List<string> Names(SQLWrapper wrapper, NodeInfo node)
+        {
+            return wrapper.GetSubLayer(Sql.Id(node)).Select(n => n.Name).ToList();
+        }
+
+        [Fact]
+        public void GetSQLServerDBListListsTheUsersDatabasesAndTheServerListDoesNotThrow()
+        {
+            List<string> databases = SQLWrapper.GetSQLServerDBList("localhost", User, Password);
+            Assert.Contains("Shop", databases);
+            Assert.Contains("Archive", databases);
+            Assert.DoesNotContain("master", databases);
+            Assert.Equal(databases.OrderBy(n => n, System.StringComparer.CurrentCulture), databases);
+            // Mono's SqlDataSourceEnumerator throws NotImplementedException: the list comes back empty.
+            Assert.Empty(SQLWrapper.GetSQLServersList());
+        }
+
+        [Fact]
+        public void EveryConnectOverloadGivesTheServerNodeAndItsDatabaseNodes()
+        {
+            ConnectionParameters pars = new ConnectionParameters("localhost", User, Password, null) { sourceName = "Shop" };
+            List<ConnectionNodes> connections = new List<ConnectionNodes>
+            {
+                new SQLWrapper().Connect(pars),
+                new SQLWrapper().Connect("localhost", User, Password, "Shop"),
+                new SQLWrapper().Connect("localhost", User, Password, false, "Shop")
+            };
+            foreach (ConnectionNodes nodes in connections)
+            {
+                Assert.Equal("localhost", nodes.ServerNode.Name);
+                Assert.Equal((uint)ObjectTypes.TYPE_ROOT, nodes.ServerNode.Type);
+                Assert.Equal(new[] { "Shop" }, nodes.RootNodes.Select(n => n.Name));
+                Assert.Equal((uint)ObjectTypes.TYPE_DB, nodes.RootNodes[0].Type);
+            }
+            ConnectionNodes all = new SQLWrapper().Connect("localhost", User, Password, false);
+            Assert.Contains("Archive", all.RootNodes.Select(n => n.Name));
+            Assert.Contains("Shop", all.RootNodes.Select(n => n.Name));
+        }
+
+        [Fact]
+        public void ConnectMapsALoginFailureAnUnknownDatabaseAndAnUnreachableServer()
+        {
+            Assert.Throws<SQLAuthException>(() => new SQLWrapper().Connect("localhost", User, "wrong", false));
+            Assert.Throws<SQLAuthException>(() => SQLWrapper.GetSQLServerDBList("localhost", "nobody", Password));
+            Assert.Throws<SQLDBNotFoundException>(() => new SQLWrapper().Connect("localhost", User, Password, false, "NoSuchDb"));
+            // Mono's managed network layer reports a refused connection with error number 0, not 2 or 53,
+            // so it maps to the base SQLWException with the same message.
+            SQLWException unreachable = Assert.ThrowsAny<SQLWException>(() => new SQLWrapper().Connect("localhost,1", User, Password, false));
+            Assert.Equal("@@ConnectForms/SqlServer/Messages/CantConnectToServer@@", unreachable.Message);
+        }
+
+        [Fact]
+        public void GetSubLayerAndCountsGiveTheFoldersTheirObjectsAndRowCounts()
+        {
+            NodeInfo shop;
+            SQLWrapper wrapper = Sql.Connect("Shop", out shop);
+            Assert.Equal(new[] { "Tables", "Views", "Programmability" }, Names(wrapper, shop));
+
+            NodeInfo tables = Sql.Child(wrapper, shop, "Tables");
+            Assert.Equal(2, wrapper.GetSubCnt(Sql.Id(tables)));
+            Assert.Equal(new[] { "dbo.Customers", "sales.Orders" }, Names(wrapper, tables));
+            Assert.Equal(150, wrapper.GetItemsCnt(Sql.Id(Sql.Child(wrapper, tables, "sales.Orders"))));
+
+            NodeInfo views = Sql.Child(wrapper, shop, "Views");
+            Assert.Equal(1, wrapper.GetSubCnt(Sql.Id(views)));
+            Assert.Equal(1, wrapper.GetItemsCnt(Sql.Id(Sql.Child(wrapper, views, "dbo.RichCustomers"))));
+
+            NodeInfo programmability = Sql.Child(wrapper, shop, "Programmability");
+            Assert.Equal(4, wrapper.GetSubCnt(Sql.Id(programmability)));
+            Assert.Equal(new[] { "Procedures", "Functions", "UserTypes", "Rules" }, Names(wrapper, programmability));
+            Assert.Equal(new[] { "dbo.GetCustomer" }, Names(wrapper, Sql.Child(wrapper, programmability, "Procedures")));
+            Assert.Equal(new[] { "dbo.Twice" }, Names(wrapper, Sql.Child(wrapper, programmability, "Functions")));
+            Assert.Equal(new[] { "dbo.Phone" }, Names(wrapper, Sql.Child(wrapper, programmability, "UserTypes")));
+            Assert.Equal(new[] { "dbo.Positive" }, Names(wrapper, Sql.Child(wrapper, programmability, "Rules")));
+            Assert.Equal(1, wrapper.GetSubCnt(Sql.Id(Sql.Child(wrapper, programmability, "Rules"))));
+        }
+
+        [Fact]
+        public void GetDataNodeGivesServerAndDatabasePagesTheTableScriptAndObjectDefinitions()
+        {
+            SQLWrapper wrapper = new SQLWrapper();
+            ConnectionNodes nodes = wrapper.Connect("localhost", User, Password, false, "Shop");
+            Assert.Equal("<H1>localhost</H1>Server version: SQL110", wrapper.GetDataNode(Sql.Id(nodes.ServerNode)).Views[0].StringValue);
+            NodeInfo shop = nodes.RootNodes[0];
+            Assert.Equal("<H1>Shop</H1>Server name: localhost<br>Server version: SQL110", wrapper.GetDataNode(Sql.Id(shop)).Views[0].StringValue);
+
+            Data table = wrapper.GetDataNode(Sql.Id(Sql.Child(wrapper, Sql.Child(wrapper, shop, "Tables"), "dbo.Customers"))).Views[0];
+            Assert.Equal(ViewMode.TEXT_SCRIPT, table.Type);
+            Assert.Equal("CREATE TABLE [dbo].[Customers] \r\n(\r\n"
+                + "\t\t[Id] [int] IDENTITY (1,1)  NOT NULL,\r\n"
+                + "\t\t[Name] [nvarchar](50)  COLLATE SQL_Latin1_General_CP1_CI_AS NOT NULL,\r\n"
+                + "\t\t[Phone] [Phone]   NULL,\r\n"
+                + "\t\t[Balance] [decimal](10,2)   NULL,\r\n"
+                + "\t\t[Created] [datetime]   NULL,\r\n"
+                + "\t\t[Total] AS ([Balance] * 2)\r\n)\r\nGO\r\n\r\n"
+                + "CREATE UNIQUE  INDEX [IX_Customers_Name] ON [dbo].[Customers]\r\n(\r\n\t\t[Name]\r\n) ON [PRIMARY]\r\n\r\nGO\r\n\r\n"
+                + "ALTER TABLE [dbo].[Customers] WITH NOCHECK ADD\r\n"
+                + "\tCONSTRAINT [PK_Customers] PRIMARY KEY  CLUSTERED\r\n\t(\r\n\t\t[Id]\r\n\t) ON [PRIMARY],\r\n"
+                + "\tCONSTRAINT [DF_Customers_Balance] DEFAULT (((0))) FOR [Balance],\r\n"
+                + "\tCONSTRAINT [CK_Customers_Balance] CHECK (([Balance] >= 0))\r\n\r\nGO\r\n\r\n", table.StringValue);
+
+            NodeInfo programmability = Sql.Child(wrapper, shop, "Programmability");
+            Assert.Equal("CREATE VIEW [dbo].[RichCustomers] AS SELECT [Id], [Name] FROM [dbo].[Customers] WHERE [Balance] > 5",
+                wrapper.GetDataNode(Sql.Id(Sql.Child(wrapper, Sql.Child(wrapper, shop, "Views"), "dbo.RichCustomers"))).Views[0].StringValue);
+            Assert.Equal("CREATE PROCEDURE [dbo].[GetCustomer] @id int AS\n  SELECT * FROM [dbo].[Customers] WHERE [Id] = @id",
+                wrapper.GetDataNode(Sql.Id(Sql.Child(wrapper, Sql.Child(wrapper, programmability, "Procedures"), "dbo.GetCustomer"))).Views[0].StringValue);
+            Assert.Equal("CREATE TYPE [dbo].[Phone] \n\t FROM varchar(20) NULL",
+                wrapper.GetDataNode(Sql.Id(Sql.Child(wrapper, Sql.Child(wrapper, programmability, "UserTypes"), "dbo.Phone"))).Views[0].StringValue);
+        }
+    }
+}
