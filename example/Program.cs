@@ -3,22 +3,26 @@ using System.IO;
 using AsyncClient.DataTypes.Full;
 using injector;
 using injector.eswrapper;
+using injector.sqlwrapper;
 
 namespace example
 {
     /// <summary>
     /// The injector library's example: connects ESWrapper to the Exchange server on localhost, lists the
     /// mailbox's folders, imports one item from a recovery XML file into a folder, lists that folder's
-    /// items and reads the item back.
-    /// Usage: example.exe recovery.xml [folder] [user] [password]
+    /// items and reads the item back. With "sql" it connects SQLWrapper to the SQL Server on localhost and
+    /// lists a database's tables.
+    /// Usage: example.exe recovery.xml [folder] [user] [password] | example.exe sql [database]
     /// </summary>
     class Program
     {
         static int Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "sql")
+                return ListTables(args.Length > 1 ? args[1] : "Shop");
             if (args.Length < 1)
             {
-                Console.WriteLine("Usage: example.exe recovery.xml [folder] [user] [password]");
+                Console.WriteLine("Usage: example.exe recovery.xml [folder] [user] [password] | example.exe sql [database]");
                 return 1;
             }
             string folderName = args.Length > 1 ? args[1] : "Inbox";
@@ -55,6 +59,29 @@ namespace example
                     Console.WriteLine("  {0}", string.Join(": ", row));
             }
             return 0;
+        }
+
+        static int ListTables(string database)
+        {
+            SQLWrapper wrapper = new SQLWrapper();
+            ConnectionNodes nodes = wrapper.Connect("localhost", "recovery", "Rec0very!", false, database);
+            NodeInfo db = nodes.RootNodes[0];
+            Console.WriteLine("Server: {0}, database: {1}", nodes.ServerNode.Name, db.Name);
+            foreach (NodeInfo folder in wrapper.GetSubLayer(Id(db)))
+            {
+                if (folder.Name == "Tables")
+                    foreach (NodeInfo table in wrapper.GetSubLayer(Id(folder)))
+                        Console.WriteLine("Table: {0} ({1} rows)", table.Name, wrapper.GetItemsCnt(Id(table)));
+            }
+            return 0;
+        }
+
+        /// <summary>The id passed back for a SQL node: it carries the node's database id as RootId.</summary>
+        static ObjId Id(NodeInfo node)
+        {
+            ObjId id = node.Description.obj_id;
+            id.RootId = node.Description.RootId;
+            return id;
         }
     }
 }
