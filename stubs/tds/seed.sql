@@ -15,6 +15,7 @@ CREATE TABLE [dbo].[Customers] (
   [Id] [int] IDENTITY(1,1) NOT NULL,
   [Name] [nvarchar](50) NOT NULL,
   [Phone] [dbo].[Phone] NULL,
+  [Code] [varchar](10) NULL,
   [Balance] [decimal](10, 2) NULL CONSTRAINT [DF_Customers_Balance] DEFAULT ((0)),
   [Created] [datetime] NULL,
   [Total] AS ([Balance] * 2),

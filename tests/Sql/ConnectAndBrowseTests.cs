@@ -105,6 +105,7 @@ namespace Tests.Sql
                 + "\t\t[Id] [int] IDENTITY (1,1)  NOT NULL,\r\n"
                 + "\t\t[Name] [nvarchar](50)  COLLATE SQL_Latin1_General_CP1_CI_AS NOT NULL,\r\n"
                 + "\t\t[Phone] [Phone]   NULL,\r\n"
+                + "\t\t[Code] [varchar](10)  COLLATE SQL_Latin1_General_CP1_CI_AS NULL,\r\n"
                 + "\t\t[Balance] [decimal](10,2)   NULL,\r\n"
                 + "\t\t[Created] [datetime]   NULL,\r\n"
                 + "\t\t[Total] AS ([Balance] * 2)\r\n)\r\nGO\r\n\r\n"
