@@ -129,11 +129,11 @@ public class ESWrapper : iInjector
 			{
 				// The two exact role values are taken as they stand. Any other server qualifies
 				// through the ClientAccess bit.
-				if(0x4001==(int)server.Properties["msExchCurrentServerRoles"][0] || 0x4037==(int)server.Properties["msExchCurrentServerRoles"][0])
+				if(0x4001==Convert.ToInt32(server.Properties["msExchCurrentServerRoles"][0]) || 0x4037==Convert.ToInt32(server.Properties["msExchCurrentServerRoles"][0]))
 				{
 					casList.Add(server);
 				}
-				else if ((ExServerRole.ClientAccess & (ExServerRole)server.Properties["msExchCurrentServerRoles"][0]) != 0)
+				else if ((ExServerRole.ClientAccess & (ExServerRole)Convert.ToInt32(server.Properties["msExchCurrentServerRoles"][0])) != 0)
 				{
 					casList.Add(server);
 				}
@@ -155,7 +155,7 @@ public class ESWrapper : iInjector
 
 			foreach (SearchResult s in casList)
 			{
-				if ((int)s.Properties["msExchCurrentServerRoles"][0] == 0x4001) // it is Admin and CAS. We need it.
+				if (Convert.ToInt32(s.Properties["msExchCurrentServerRoles"][0]) == 0x4001) // it is Admin and CAS. We need it.
 				{
 					cas = s.Properties["cn"][0].ToString();
 				}
