@@ -7,7 +7,8 @@ tables (columns, identity, indexes, constraints, rows), views, procedures, funct
 user types, rules and defaults. It is not a general SQL engine: it recognises the statement
 shapes the wrapper sends (catalog queries, USE, CREATE ..., SqlBulkCopy's metadata query and
 `insert bulk`) plus CREATE LOGIN, ALTER AUTHORIZATION and INSERT ... VALUES for seed scripts,
-and answers them from the catalog with SQL Server's error numbers.
+and answers them from the catalog with SQL Server's error numbers. Computed columns read as NULL;
+CHECK and FOREIGN KEY constraints are kept for scripts but not enforced.
 
 Usage: python3 tds_server.py [seed.sql ...]   (scripts run as sa, batches split on GO lines;
 port from TDS_PORT, default 1433)
@@ -543,7 +544,7 @@ class Out:
 # ---------------------------------------------------------------- session and statements
 class Session:
     def __init__(self, login, db):
-        self.login, self.db, self.tran, self.undo, self.fmtonly, self.bulk = login, db, None, [], False, None
+        self.login, self.db, self.home, self.tran, self.undo, self.fmtonly, self.bulk = login, db, db, None, [], False, None
 
     def resolve(self, name, types=None, must=True):
         p = parts(name)
@@ -1294,9 +1295,7 @@ class Handler(socketserver.BaseRequestHandler):
         out.b += b'\xAD' + struct.pack('<H', len(body)) + body
         out.env(4, out.bvar(str(self.size)), out.bvar('4096'))
         self.send(out.finish())
-        sess = Session(login, db)
-        sess.home = db
-        return sess
+        return Session(login, db)
 
 
 def run_script(path):
