@@ -1263,8 +1263,8 @@ public class ESWrapper : iInjector
 			{
 				return false;
 			}
-			// get parent folder
-			if (!GetInfoByObjId(((ObjId)objItem.Parent).EWSid, ref mailbox, ref entInBase))
+			// get parent folder, by the numeric id the handed-out ObjIds carry
+			if (!GetInfoByObjId(idTable.Values.First(e => e.ID.Id == objItem.Parent.Id).ID.EWSid, ref mailbox, ref entInBase))
 			{
 				return false;
 			}
@@ -1301,8 +1301,8 @@ public class ESWrapper : iInjector
 			{
 				return false;
 			}
-			// get parent folder
-			if (!GetInfoByObjId(((ObjId)objFolder.Parent).EWSid, ref mailbox, ref entInBase))
+			// get parent folder, by the numeric id the handed-out ObjIds carry
+			if (!GetInfoByObjId(idTable.Values.First(e => e.ID.Id == objFolder.Parent.Id).ID.EWSid, ref mailbox, ref entInBase))
 			{
 				return false;
 			}

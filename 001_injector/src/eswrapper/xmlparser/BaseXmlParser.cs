@@ -7,8 +7,8 @@ using injector.eswrapper.ExchangeWebServices;
 namespace injector.eswrapper.xmlparser
 {
     /// <summary>
-    /// Shared XML helpers for item parsers. m_MailBox is static, so all parsers share one mailbox
-    /// manager.
+    /// Shared XML helpers for item parsers. m_MailBox and the document behind m_XmlDoc are static, so
+    /// all parsers share one mailbox manager and write their nodes into one document.
     /// </summary>
     abstract class BaseXmlParser
     {     
@@ -16,7 +16,8 @@ namespace injector.eswrapper.xmlparser
         protected XmlNode m_node {get; set;}
         protected string m_parserTag {get; set;}
         protected string m_classType {get; set;}
-        protected XmlDocument m_XmlDoc;
+        static XmlDocument s_XmlDoc;
+        protected XmlDocument m_XmlDoc { get { return s_XmlDoc; } set { s_XmlDoc = value; } }
         protected static ESMailboxManager m_MailBox;
         protected ExchangeWebServices.ExchangeVersionType verES;
         

@@ -141,6 +141,8 @@ namespace injector.eswrapper.xmlparser
         {
             ItemType item = null;
 
+            // The factory's parser for ItemType Item holds the CommonProps node: it gives the plain item.
+            if (m_node.SelectSingleNode("ItemType") == null) return base.GetItem();
             m_itemType = GetItemType(m_node.SelectSingleNode("ItemType"));
 
             XmlParser parser = XmlParserFactory.CreateXmlParser(m_itemType, m_node, verES);

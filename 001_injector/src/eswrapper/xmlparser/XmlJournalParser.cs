@@ -79,7 +79,9 @@ namespace injector.eswrapper.xmlparser
                     tmpCompanies.Items[i] = ndlCompanies[i].InnerText;
                 }
                 // This uses a different property-set GUID from the activity fields.
-                tmpEP.Add(this.CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 34105, injector.eswrapper.ExchangeWebServices.MapiPropertyTypeType.StringArray, tmpCompanies));
+                ExtendedPropertyType companies = this.CreateExtendedProperty("00062008-0000-0000-C000-000000000046", 34105, injector.eswrapper.ExchangeWebServices.MapiPropertyTypeType.StringArray, "");
+                companies.Item = tmpCompanies;
+                tmpEP.Add(companies);
             }
             // The EmailAddress short form
             XmlNode ndTmp = this.m_node.SelectSingleNode("From/EmailAddress");
