@@ -45,7 +45,7 @@ def text(e, name, default=None):
 
 
 def now():
-    return datetime.datetime.utcnow().strftime('%Y-%m-%dT%H:%M:%SZ')
+    return datetime.datetime.now(datetime.timezone.utc).strftime('%Y-%m-%dT%H:%M:%SZ')
 
 
 def parse_time(s):
@@ -68,8 +68,8 @@ ITEM_ORDER = ('MimeContent ItemId ParentFolderId ItemClass Subject Sensitivity B
               'DateTimeSent DateTimeCreated ResponseObjects ReminderDueBy ReminderIsSet ReminderNextTime '
               'ReminderMinutesBeforeStart DisplayCc DisplayTo HasAttachments ExtendedProperty').split()
 ITEM_RANK = {n: i for i, n in enumerate(ITEM_ORDER)}
-SERVER_FIELDS = ('ItemClass', 'Importance', 'Sensitivity', 'DateTimeReceived', 'DateTimeSent', 'DateTimeCreated', 'DisplayTo', 'DisplayCc',
-                 'HasAttachments', 'Size', 'TimeZone')
+SERVER_FIELDS = ('ItemClass', 'Importance', 'Sensitivity', 'DateTimeReceived', 'DateTimeSent', 'DateTimeCreated',
+                 'DisplayTo', 'DisplayCc', 'HasAttachments', 'Size', 'TimeZone')
 # MAPI tags that mirror an item field.
 TAG_FIELDS = {0x001A: 'ItemClass', 0x0037: 'Subject', 0x0E04: 'DisplayTo', 0x0E03: 'DisplayCc', 0x3007: 'DateTimeCreated',
               0x0039: 'DateTimeSent', 0x0E06: 'DateTimeReceived', 0x0E1B: 'HasAttachments', 0x0E08: 'Size',
@@ -662,6 +662,12 @@ class Handler(BaseHTTPRequestHandler):
             BaseHTTPRequestHandler.log_message(self, fmt, *args)
 
 
+class Server(ThreadingHTTPServer):
+    def handle_error(self, request, client_address):
+        if os.environ.get('EWS_STUB_LOG'):
+            ThreadingHTTPServer.handle_error(self, request, client_address)
+
+
 def main():
     here = os.path.dirname(os.path.abspath(__file__))
     ap = argparse.ArgumentParser(description='EWS stand-in')
@@ -671,7 +677,7 @@ def main():
     ap.add_argument('--key', default=os.path.join(here, 'localhost.key'))
     args = ap.parse_args()
     load_seed(args.seed)
-    server = ThreadingHTTPServer(('', args.port), Handler)
+    server = Server(('', args.port), Handler)
     ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     ctx.load_cert_chain(args.cert, args.key)
     server.socket = ctx.wrap_socket(server.socket, server_side=True)
