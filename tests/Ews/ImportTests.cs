@@ -186,9 +186,9 @@ namespace Tests.Ews
 
             List<string> inProjects = wrapper.GetItems(projects.Description.obj_id).Select(i => i.Name).ToList();
             Assert.Empty(new[] { "Misfiled meeting", "Misfiled task", "Misfiled contact" }.Except(inProjects));
-            Assert.Contains("Misfiled post", wrapper.GetItems(calendar.Description.obj_id).Select(i => i.Name));
-            foreach (string folder in new[] { "Calendar", "Tasks", "Contacts", "Drafts" })
-                Assert.DoesNotContain(wrapper.GetItems(Ews.Folder(wrapper, mailbox, folder).Description.obj_id), i => i.Name.StartsWith("Misfiled") && i.Name != "Misfiled post");
+            Assert.Equal(new[] { "Misfiled post" }, wrapper.GetItems(calendar.Description.obj_id).Select(i => i.Name).Where(n => n.StartsWith("Misfiled")));
+            foreach (string folder in new[] { "Tasks", "Contacts", "Drafts" })
+                Assert.DoesNotContain(wrapper.GetItems(Ews.Folder(wrapper, mailbox, folder).Description.obj_id), i => i.Name.StartsWith("Misfiled"));
         }
 
         [Fact]
