@@ -9,16 +9,25 @@ set -euo pipefail
 cd "$(dirname "$0")"
 DATA=/tmp/ldap-stub
 
+# A machine may keep the data folder of an earlier run, with a pid file whose slapd is gone:
+# wait only while that process lives (at most 10 s), then drop the file.
 stop() {
 	if [ -f $DATA/slapd.pid ]; then
-		kill "$(cat $DATA/slapd.pid)" 2>/dev/null || true
-		while [ -f $DATA/slapd.pid ]; do sleep 0.1; done
+		pid=$(cat $DATA/slapd.pid)
+		kill "$pid" 2>/dev/null || true
+		for _ in $(seq 100); do kill -0 "$pid" 2>/dev/null || break; sleep 0.1; done
+		rm -f $DATA/slapd.pid
 	fi
 }
 
 start() {
 	slapd -f slapd.conf -h ldap://127.0.0.1:389/
-	until ldapsearch -x -H ldap://127.0.0.1 -s base -b "" >/dev/null 2>&1; do sleep 0.1; done
+	for _ in $(seq 100); do
+		ldapsearch -x -H ldap://127.0.0.1 -s base -b "" >/dev/null 2>&1 && return 0
+		sleep 0.1
+	done
+	echo "slapd does not answer on 127.0.0.1:389" >&2
+	return 1
 }
 
 case "${1:-}" in

@@ -101,7 +101,7 @@ namespace Tests.Ldap
             }
             using (Process p = Process.Start(new ProcessStartInfo("bash", "stubs/ldap/setup.sh " + command) { WorkingDirectory = dir, UseShellExecute = false }))
             {
-                p.WaitForExit();
+                Assert.True(p.WaitForExit(60000), "stubs/ldap/setup.sh " + command + " hangs");
             }
         }
     }
