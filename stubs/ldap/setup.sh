@@ -10,12 +10,14 @@ cd "$(dirname "$0")"
 DATA=/tmp/ldap-stub
 
 # A machine may keep the data folder of an earlier run, with a pid file whose slapd is gone:
-# wait only while that process lives (at most 10 s), then drop the file.
+# stop it only if that process is a slapd, wait while it lives (at most 10 s), then drop the file.
 stop() {
 	if [ -f $DATA/slapd.pid ]; then
 		pid=$(cat $DATA/slapd.pid)
-		kill "$pid" 2>/dev/null || true
-		for _ in $(seq 100); do kill -0 "$pid" 2>/dev/null || break; sleep 0.1; done
+		if [ "$(cat /proc/$pid/comm 2>/dev/null)" = slapd ]; then
+			kill "$pid"
+			for _ in $(seq 100); do kill -0 "$pid" 2>/dev/null || break; sleep 0.1; done
+		fi
 		rm -f $DATA/slapd.pid
 	fi
 }
