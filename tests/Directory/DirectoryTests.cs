@@ -94,12 +94,8 @@ namespace Tests.Ldap
 
         static void Stub(string command)
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "ldap", "setup.sh")))
-            {
-                dir = Path.GetDirectoryName(dir);
-            }
-            using (Process p = Process.Start(new ProcessStartInfo("bash", "stubs/ldap/setup.sh " + command) { WorkingDirectory = dir, UseShellExecute = false }))
+            string script = StandInServer.CheckoutFile("stubs", "ldap", "setup.sh");
+            using (Process p = Process.Start(new ProcessStartInfo("bash", "\"" + script + "\" " + command) { UseShellExecute = false }))
             {
                 Assert.True(p.WaitForExit(60000), "stubs/ldap/setup.sh " + command + " hangs");
             }

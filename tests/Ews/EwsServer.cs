@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
 using AsyncClient.DataTypes.Full;
 using injector;
 using injector.eswrapper;
@@ -13,32 +10,14 @@ namespace Tests.Ews
     /// tests of this collection and stops it after them. The machine must trust its certificate
     /// (stubs/ews/setup.sh, run by .ci/run).
     /// </summary>
-    public class EwsServerFixture : IDisposable
+    public class EwsServerFixture : StandInServer
     {
         public const string User = "administrator", Password = "Passw0rd!", Smtp = "administrator@localhost";
         public const string MailboxGuid = "5b1e0c2a-7d3f-4e8a-9c61-2f4b8d0a6e13";
-        readonly Process server;
 
         public EwsServerFixture()
+            : base("EWS", CheckoutFile("stubs", "ews", "ews_server.py"))
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "ews", "ews_server.py")))
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            server = Process.Start(new ProcessStartInfo("python3", Path.Combine(dir, "stubs", "ews", "ews_server.py"))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            });
-            // The server prints its first line once it listens; a server that cannot start ends instead.
-            if (server.StandardOutput.ReadLine() == null)
-                throw new InvalidOperationException("EWS stand-in did not start: " + server.StandardError.ReadToEnd());
-        }
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
         }
     }
 

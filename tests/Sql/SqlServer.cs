@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
 using AsyncClient.DataTypes.Full;
 using injector.sqlwrapper;
 using Xunit;
@@ -11,32 +8,13 @@ namespace Tests.Sql
     /// Starts the SQL Server stand-in (stubs/tds/tds_server.py, seeded from stubs/tds/seed.sql) on
     /// localhost:1433 for the tests of this collection and stops it after them.
     /// </summary>
-    public class SqlServerFixture : IDisposable
+    public class SqlServerFixture : StandInServer
     {
         public const string User = "recovery", Password = "Rec0very!";
-        readonly Process server;
 
         public SqlServerFixture()
+            : base("SQL Server", CheckoutFile("stubs", "tds", "tds_server.py"), CheckoutFile("stubs", "tds", "seed.sql"))
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "tds", "tds_server.py")))
-                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            string tds = Path.Combine(dir, "stubs", "tds");
-            server = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(tds, "tds_server.py") + "\" \"" + Path.Combine(tds, "seed.sql") + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            });
-            // The server prints its first line once it listens; a server that cannot start ends instead.
-            if (server.StandardOutput.ReadLine() == null)
-                throw new InvalidOperationException("SQL Server stand-in did not start: " + server.StandardError.ReadToEnd());
-        }
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
         }
     }
 
