@@ -410,7 +410,7 @@ def parse_type(db, spec):
         raise SqlErr(102, "Incorrect syntax near '%s'." % spec, 15)
     p = parts(m.group(1))
     t, a, b = p[-1].lower(), m.group(2), m.group(3)
-    t = {'sysname': 'nvarchar', 'numeric': 'numeric', 'rowversion': 'binary', 'timestamp': 'binary'}.get(t, t)
+    t = {'sysname': 'nvarchar', 'rowversion': 'binary', 'timestamp': 'binary'}.get(t, t)
     if len(p) == 1 and (t in FIX or t in VAR or t in DT or t in ('decimal', 'numeric')):
         c = Col('', t, 0, PREC.get(t, 0))
         if t in VAR:
@@ -422,7 +422,7 @@ def parse_type(db, spec):
         elif t == 'float' and a:
             c.typ = 'real' if int(a) <= 24 else 'float'
         return c, None
-    ut = db.find_type(p[-2] if len(p) > 1 else 'dbo', p[-1]) or (db.find_type('dbo', p[-1]) if len(p) == 1 else None)
+    ut = db.find_type(p[-2] if len(p) > 1 else 'dbo', p[-1])
     if not ut:
         raise SqlErr(2715, "Column, parameter, or variable #1: Cannot find data type %s." % p[-1])
     return ut.base, ut
@@ -517,6 +517,11 @@ class Out:
         self.errors.append(e.msg)
         body = struct.pack('<iBB', e.num, e.state, e.cls) + self.usvar(e.msg) + self.bvar('localhost') + self.bvar('') + struct.pack('<i', 1)
         self.b += bytes([token]) + struct.pack('<H', len(body)) + body
+
+    def fail(self, e):
+        """The error and a DONE that marks the request as failed."""
+        self.message(e)
+        self.done(2)
 
     def done(self, status=0, count=0, cmd=0, token=0xFD):
         self.last_done = len(self.b) + 1
@@ -907,6 +912,11 @@ def col_list(t, text):
     return [t.col(n).name for n in names]
 
 
+def add_index(t, name, cols, kind, unique, pk=False, uq=False):
+    t.idx.append(dict(id=1 if kind == 'CLUSTERED' else max([1] + [x['id'] for x in t.idx]) + 1, name=name, cols=cols,
+                      type=kind, unique=unique, pk=pk, uq=uq))
+
+
 def add_constraint(sess, t, item):
     m = CONS.fullmatch(item.strip())
     if not m:
@@ -916,29 +926,28 @@ def add_constraint(sess, t, item):
     name = parts(m.group(1))[-1] if m.group(1) else '%s__%s__%X' % (kind, t.name[:8], db.next_id + 1)
     if db.find(db.schema_name(t.sch), name):
         raise SqlErr(2714, "There is already an object named '%s' in the database." % name)
-    o = Obj(db, name, t.sch, kind, t.id)
+    fk = column = None
     if kind in ('PK', 'UQ'):
         if kind == 'PK' and any(x['pk'] for x in t.idx):
-            del db.objs[o.id]
             raise SqlErr(1779, "Table '%s' already has a primary key defined on it." % t.name)
         cols = col_list(t, m.group(4))
         clustered = (m.group(3) or ('CLUSTERED' if kind == 'PK' and not any(x['id'] == 1 for x in t.idx) else 'NONCLUSTERED')).upper()
         for c in t.cols:
             if kind == 'PK' and c.name in cols:
                 c.null = False
-        t.idx.append(dict(id=1 if clustered == 'CLUSTERED' else max([1] + [x['id'] for x in t.idx]) + 1, name=name, cols=cols,
-                          type=clustered, unique=True, pk=kind == 'PK', uq=kind == 'UQ'))
-    elif kind == 'C':
-        o.definition = m.group(6)
+        add_index(t, name, cols, clustered, True, kind == 'PK', kind == 'UQ')
     elif kind == 'F':
-        rdb, ref = Session(sess.login, db).resolve(m.group(8), ('U',))
-        o.fk = (ref.id, col_list(t, m.group(7)), col_list(ref, m.group(9)))
-    else:
-        c = t.col(parts(m.group(11))[-1])
-        if c.default:
-            del db.objs[o.id]
+        ref = Session(sess.login, db).resolve(m.group(8), ('U',))[1]
+        fk = (ref.id, col_list(t, m.group(7)), col_list(ref, m.group(9)))
+    elif kind == 'D':
+        column = t.col(parts(m.group(11))[-1])
+        if column.default:
             raise SqlErr(1781, "Column already has a DEFAULT bound to it.")
-        o.definition, o.colid, c.default = m.group(10).strip(), c.id, o
+    # The object is made once every check has passed: a refused constraint leaves none behind.
+    o = Obj(db, name, t.sch, kind, t.id, m.group(6) if kind == 'C' else m.group(10).strip() if kind == 'D' else None)
+    o.fk = fk
+    if column:
+        o.colid, column.default = column.id, o
 
 
 def s_alter(sess, m, out):
@@ -958,8 +967,7 @@ def s_index(sess, m, out):
         raise SqlErr(1913, "The operation failed because an index or statistics with name '%s' already exists on table '%s.%s'."
                      % (name, db.schema_name(t.sch), t.name))
     kind = 'XML' if m.group(3) else (m.group(2) or 'NONCLUSTERED').upper()
-    t.idx.append(dict(id=1 if kind == 'CLUSTERED' else max([1] + [x['id'] for x in t.idx]) + 1, name=name,
-                      cols=col_list(t, '(' + m.group(6) + ')'), type=kind, unique=bool(m.group(1)), pk=False, uq=False))
+    add_index(t, name, col_list(t, '(' + m.group(6) + ')'), kind, bool(m.group(1)))
     out.done()
 
 
@@ -1120,8 +1128,7 @@ def run_batch(sess, sql, out):
         try:
             run_statement(sess, stmt, out)
         except SqlErr as e:
-            out.message(e)
-            out.done(2)
+            out.fail(e)
             return
 
 
@@ -1169,6 +1176,13 @@ def bulk_load(sess, data, out):
     out.done(0x10, count, 0xF0)
 
 
+def rollback(sess):
+    """Takes out the rows that the open transaction inserted."""
+    gone = set(id(r) for t, r in sess.undo)
+    for t in set(t for t, r in sess.undo):
+        t.rows = [r for r in t.rows if id(r) not in gone]
+
+
 def tran_request(sess, data, out):
     p = struct.unpack_from('<I', data, 0)[0]
     req = struct.unpack_from('<H', data, p)[0]
@@ -1179,9 +1193,7 @@ def tran_request(sess, data, out):
     elif req in (7, 8):
         old = sess.tran or b'\0' * 8
         if req == 8:
-            gone = set(id(r) for t, r in sess.undo)
-            for t in set(t for t, r in sess.undo):
-                t.rows = [r for r in t.rows if id(r) not in gone]
+            rollback(sess)
         sess.tran, sess.undo = None, []
         out.env(9 if req == 7 else 10, b'\0', b'\x08' + old)
     out.done()
@@ -1246,8 +1258,8 @@ class Handler(socketserver.BaseRequestHandler):
                 out = Out()
                 with LOCK:
                     if status & 0x08:
-                        tran_request(sess, struct.pack('<IH', 4, 8), Out())
-                        sess.db, sess.fmtonly, sess.bulk = sess.home, False, None
+                        rollback(sess)
+                        sess.db, sess.fmtonly, sess.bulk, sess.tran, sess.undo = sess.home, False, None, None, []
                         out.env(18, b'\0', b'\0')
                     try:
                         if typ == 1:
@@ -1261,8 +1273,7 @@ class Handler(socketserver.BaseRequestHandler):
                         else:
                             raise SqlErr(102, 'Unsupported request type %d.' % typ, 15)
                     except SqlErr as e:
-                        out.message(e)
-                        out.done(2)
+                        out.fail(e)
                 self.send(out.finish())
         except (EOFError, ConnectionError):
             pass
@@ -1282,8 +1293,7 @@ class Handler(socketserver.BaseRequestHandler):
                     out.message(SqlErr(4060, 'Cannot open database "%s" requested by the login. The login failed.' % dbname, 11))
                     raise SqlErr(18456, "Login failed for user '%s'." % user, 14)
             except SqlErr as e:
-                out.message(e)
-                out.done(2)
+                out.fail(e)
                 self.send(out.finish())
                 return None
         self.size = min(max(size, 512), 32767)
