@@ -127,8 +127,8 @@ class Folder(Versioned):
             i.remove()
         OBJECTS.pop(self.id, None)
 
-    def render(self, base, tag='Folder'):
-        e = ET.Element(t(FOLDER_KINDS.get(self.cls, 'Folder') if tag == 'Folder' else tag))
+    def render(self, base):
+        e = ET.Element(t(FOLDER_KINDS.get(self.cls, 'Folder')))
         sub(e, t('FolderId'), Id=self.id, ChangeKey=self.change_key())
         if base != 'IdOnly':
             if self.parent is not None:
@@ -145,7 +145,7 @@ def prop_key(uri):
     tag = uri.get('PropertyTag')
     if tag:
         return 'tag', int(tag, 16) if tag.lower().startswith('0x') else int(tag)
-    pset = (uri.get('PropertySetId') or uri.get('DistinguishedPropertySetId') or '').lower()
+    pset = (uri.get('PropertySetId') or '').lower()
     if uri.get('PropertyId') is not None:
         return 'id', pset, int(uri.get('PropertyId'))
     return 'name', pset, uri.get('PropertyName')
@@ -216,14 +216,11 @@ class Item(Versioned):
             OBJECTS.pop(a.id, None)
 
     def field(self, name, default=None):
-        for f in self.fields:
-            if local(f.tag) == name:
-                return f
-        return default
+        f = child(self.fields, name)
+        return default if f is None else f
 
     def value(self, name):
-        f = self.field(name)
-        return f.text or '' if f is not None else ''
+        return text(self.fields, name, '')
 
     def names(self, list_name):
         lst = self.field(list_name)
@@ -246,8 +243,8 @@ class Item(Versioned):
                 'MessageFlags': str((1 if self.value('IsRead') == 'true' else 0) | (0x10 if has_attachments else 0)),
                 'TimeZone': TIME_ZONES.get(zone.get('Id'), '') if zone is not None else ''}
 
-    def props_for(self, uris):
-        out, seen, d = [], set(), self.derived()
+    def props_for(self, uris, d):
+        out, seen = [], set()
         for uri in uris:
             key = prop_key(uri)
             if key in seen:
@@ -261,8 +258,8 @@ class Item(Versioned):
 
     def render(self, base='AllProperties', uris=(), find=False, attached=False):
         kids = [] if attached else [ET.Element(t('ItemId'), Id=self.id, ChangeKey=self.change_key())]
+        d = self.derived()
         if base != 'IdOnly':
-            d = self.derived()
             kids += [copy.deepcopy(f) for f in self.fields if local(f.tag) not in SERVER_FIELDS]
             for n in SERVER_FIELDS:
                 if d[n]:
@@ -275,7 +272,7 @@ class Item(Versioned):
             elif self.attachments:
                 kids.append(ET.Element(t('Attachments')))
                 kids[-1].extend(a.render(False) for a in self.attachments)
-        kids += self.props_for(uris)
+        kids += self.props_for(uris, d)
         kids.sort(key=lambda k: ITEM_RANK.get(local(k.tag), len(ITEM_RANK)))
         e = ET.Element(t(self.kind))
         e.extend(kids)
@@ -328,11 +325,7 @@ class Session:
         if local(e.tag) not in ('FolderId', 'DistinguishedFolderId'):
             e = e[0]
         if local(e.tag) == 'DistinguishedFolderId':
-            if e.get('Id') == 'publicfoldersroot':
-                return PUBLIC.well_known['publicfoldersroot']
-            smtp = text(child(e, 'Mailbox'), 'EmailAddress')
-            store = mailbox_by_smtp(smtp) if smtp else self.store
-            f = store and store.well_known.get(e.get('Id'))
+            f = (PUBLIC if e.get('Id') == 'publicfoldersroot' else self.store).well_known.get(e.get('Id'))
         else:
             f = OBJECTS.get(e.get('Id'))
         if not isinstance(f, Folder):
@@ -393,17 +386,9 @@ def op_GetFolder(op, s):
 
 def op_FindFolder(op, s):
     base, r = shape(op, 'FolderShape')[0], child(op, 'Restriction')
-    deep = op.get('Traversal') == 'Deep'
-
-    def walk(f):
-        for c in f.folders:
-            yield c
-            if deep:
-                yield from walk(c)
 
     def one(e):
-        found = [f for f in walk(s.folder(e)) if r is None or
-                 matches(r[0], lambda uri: {'folder:DisplayName': f.name, 'folder:FolderClass': f.cls or ''}[uri])]
+        found = [f for f in s.folder(e).folders if r is None or matches(r[0], lambda uri: {'folder:DisplayName': f.name}[uri])]
         root = ET.Element(m('RootFolder'), TotalItemsInView=str(len(found)), IncludesLastItemInRange='true')
         sub(root, t('Folders')).extend(f.render(base) for f in found)
         return [root]
@@ -419,8 +404,6 @@ def op_FindItem(op, s):
         total, offset, count = len(items), 0, len(items)
         if view is not None:
             offset, count = int(view.get('Offset', 0)), int(view.get('MaxEntriesReturned', total))
-            if view.get('BasePoint') == 'End':
-                offset = max(total - offset - count, 0)
         items = items[offset:offset + count]
         root = ET.Element(m('RootFolder'), IndexedPagingOffset=str(offset + len(items)), TotalItemsInView=str(total),
                           IncludesLastItemInRange='true' if offset + len(items) >= total else 'false')
@@ -447,8 +430,7 @@ def refusal(kind, folder):
 
 
 def op_CreateItem(op, s):
-    target = child(op, 'SavedItemFolderId')
-    folder = s.folder(target) if target is not None else s.store.well_known['drafts']
+    folder = s.folder(child(op, 'SavedItemFolderId'))
 
     def one(e):
         refusal(local(e.tag), folder)
@@ -487,7 +469,7 @@ def op_CreateFolder(op, s):
         name = text(e, 'DisplayName', '')
         if any(f.name.lower() == name.lower() for f in parent.folders):
             raise EwsError('ErrorFolderExists', 'A folder with the specified name already exists.')
-        return [('Folders', [Folder(parent.store, name, text(e, 'FolderClass'), parent).render('IdOnly', local(e.tag))])]
+        return [('Folders', [Folder(parent.store, name, text(e, 'FolderClass'), parent).render('IdOnly')])]
     return each(child(op, 'Folders'), one)
 
 
@@ -506,13 +488,10 @@ def op_UpdateFolder(op, s):
         f = s.folder(change)
         for u in child(change, 'Updates'):
             field = child(u, 'FieldURI').get('FieldURI').split(':')[1]
-            value = text(u[1], field) if local(u.tag) == 'SetFolderField' else None
-            if field == 'DisplayName' and value:
-                f.name = value
-            elif field == 'FolderClass':
-                f.cls = value
-            else:
+            value = text(u[1], field)
+            if field != 'DisplayName' or not value:
                 raise EwsError('ErrorInvalidPropertySet', 'Property %s cannot be set this way.' % field)
+            f.name = value
         f.version += 1
         return [('Folders', [f.render('IdOnly')])]
     return each(child(op, 'FolderChanges'), one)
@@ -520,7 +499,6 @@ def op_UpdateFolder(op, s):
 
 def op_ResolveNames(op, s):
     entry = text(op, 'UnresolvedEntry', '').lower()
-    entry = entry[5:] if entry.startswith('smtp:') else entry
     found = [b for b in BOXES if any(v.lower().startswith(entry) for v in (b.user, b.name, b.smtp))]
     if not found:
         raise EwsError('ErrorNameResolutionNoResults', 'No results were found.')
@@ -535,8 +513,7 @@ def op_ResolveNames(op, s):
 
 
 def op_GetServerTimeZones(op, s):
-    ids = child(op, 'Ids')
-    known = [i for i in ([e.text for e in ids] if ids is not None else TIME_ZONES) if i in TIME_ZONES]
+    known = [e.text for e in child(op, 'Ids') if e.text in TIME_ZONES]
     if not known:
         raise EwsError('ErrorTimeZone', 'The time zone is not supported.')
     defs = ET.Element(m('TimeZoneDefinitions'))
