@@ -46,10 +46,7 @@ namespace AsyncClient
             {
                 _root = _engine.Open(path);
                 if (TreeRootGot != null) TreeRootGot(_root, "");
-                foreach (NodeInfo node in _engine.GetSubLayer(_root.Description.obj_id))
-                {
-                    if (NodeGot != null) NodeGot(node, "");
-                }
+                RaiseSubLayer(_root.Description.obj_id);
                 RaiseNotify(NotifyCode.CheckItems);
                 RaiseNotify(NotifyCode.StartIndexing);
             });
@@ -75,13 +72,7 @@ namespace AsyncClient
 
         public void GetSubLayer(ObjId id)
         {
-            Post(delegate
-            {
-                foreach (NodeInfo node in _engine.GetSubLayer(id))
-                {
-                    if (NodeGot != null) NodeGot(node, "");
-                }
-            });
+            Post(delegate { RaiseSubLayer(id); });
         }
 
         public void GetItems(ObjId id)
@@ -147,6 +138,14 @@ namespace AsyncClient
                 ItemInfo item = _index.Find(info);
                 if (item != null && SearchItemGot != null) SearchItemGot(item, "");
             });
+        }
+
+        private void RaiseSubLayer(ObjId id)
+        {
+            foreach (NodeInfo node in _engine.GetSubLayer(id))
+            {
+                if (NodeGot != null) NodeGot(node, "");
+            }
         }
 
         private void RaiseNotify(NotifyCode code)

@@ -94,11 +94,8 @@ namespace orui_classic
         /// <summary>The name with each character that a file name may not hold replaced by '_'.</summary>
         public static string GetValidateFileName(string name)
         {
-            foreach (char c in Path.GetInvalidFileNameChars())
-            {
-                name = name.Replace(c, '_');
-            }
-            foreach (char c in "\\/:*?\"<>|")
+            // Mono names only '\0' and '/' as invalid: Windows' characters are added.
+            foreach (char c in new string(Path.GetInvalidFileNameChars()) + "\\/:*?\"<>|")
             {
                 name = name.Replace(c, '_');
             }
