@@ -552,12 +552,7 @@ class Session:
         self.login, self.db, self.home, self.tran, self.undo, self.fmtonly, self.bulk = login, db, db, None, [], False, None
 
     def resolve(self, name, types=None, must=True):
-        p = parts(name)
-        db = SERVER.db(p[-3]) if len(p) > 2 and p[-3] else self.db
-        o = db.find(p[-2] if len(p) > 1 and p[-2] else 'dbo', p[-1], types)
-        if o is None and must:
-            raise SqlErr(208, "Invalid object name '%s'." % '.'.join(x for x in p if x))
-        return db, o
+        return resolve(self.db, name, types, must)
 
     def target(self, name):
         """(db, schema id, name) for a new object, checking the schema and the name."""
@@ -569,14 +564,24 @@ class Session:
         return db, sid, p[-1]
 
 
-def rowsource(sess, name):
-    db, o = sess.resolve(name, ('U', 'V'))
+def resolve(db, name, types=None, must=True):
+    """(db, object) of a name of up to three parts; a name without a database is in db."""
+    p = parts(name)
+    db = SERVER.db(p[-3]) if len(p) > 2 and p[-3] else db
+    o = db.find(p[-2] if len(p) > 1 and p[-2] else 'dbo', p[-1], types)
+    if o is None and must:
+        raise SqlErr(208, "Invalid object name '%s'." % '.'.join(x for x in p if x))
+    return db, o
+
+
+def rowsource(db, name):
+    db, o = resolve(db, name, ('U', 'V'))
     if o.type == 'U':
         return o.cols, o.rows
     m = P(r"CREATE VIEW {N}(?: ~\([^)]*\))?(?: WITH \w+)? AS ~SELECT (?:TOP ~\(?(\d+)\)? )?(.*?) FROM {N}(?: (?:AS )?(?!WHERE)\w+)?(?: WHERE (.*?))?~;?~").fullmatch(o.definition.strip())
     if not m:
         raise SqlErr(4413, "Could not use view or function '%s' because of binding errors." % o.name)
-    src_cols, src_rows = rowsource(Session(sess.login, db), m.group(4))
+    src_cols, src_rows = rowsource(db, m.group(4))
     names = [c.name.lower() for c in src_cols]
     rows = [r for r in src_rows if where(dict(zip(names, r)), m.group(5))]
     cols, pick = [], []
@@ -673,7 +678,7 @@ def q_syscount(sess, m):
 
 
 def q_count(sess, m):
-    return [I('')], [(len(rowsource(sess, m.group(1))[1]),)]
+    return [I('')], [(len(rowsource(sess.db, m.group(1))[1]),)]
 
 
 def q_rows(sess, m):
@@ -682,7 +687,7 @@ def q_rows(sess, m):
 
 
 def q_page(sess, m):
-    cols, rows = rowsource(sess, m.group(2))
+    cols, rows = rowsource(sess.db, m.group(2))
     num = Col('_ROW_NUM_', 'bigint', null=False)
     num.computed = 'ROW_NUMBER()'
     skip = int(m.group(3))
@@ -690,7 +695,7 @@ def q_page(sess, m):
 
 
 def q_star(sess, m):
-    cols, rows = rowsource(sess, m.group(2))
+    cols, rows = rowsource(sess.db, m.group(2))
     return cols, rows[:int(m.group(1))] if m.group(1) else rows
 
 
@@ -770,7 +775,7 @@ def q_tran(sess, m):
 
 
 def q_tablecoll(sess, m):
-    db, o = Session(sess.login, SERVER.db(parts(m.group(1))[-1]) if m.group(1) else sess.db).resolve(unq(m.group(2)), ('U',))
+    db, o = resolve(SERVER.db(parts(m.group(1))[-1]) if m.group(1) else sess.db, unq(m.group(2)), ('U',))
     cols = [I('colid'), S('name'), Col('tds_collation', 'binary', 5), S('collation_name')]
     return cols, [(c.id, c.name, COLL if c.text() else None, (c.collation or COLL_NAME) if c.text() else None) for c in o.cols]
 
@@ -852,9 +857,9 @@ def s_table(sess, m, out):
     try:
         for item in split_top(m.group(2)):
             if re.match(r'(CONSTRAINT|PRIMARY|UNIQUE|CHECK|FOREIGN)\b', item, re.I):
-                add_constraint(sess, t, item)
+                add_constraint(db, t, item)
             else:
-                add_column(sess, t, item)
+                add_column(db, t, item)
     except SqlErr:
         drop(db, t)
         raise
@@ -867,7 +872,7 @@ def drop(db, t):
             del db.objs[o.id]
 
 
-def add_column(sess, t, item):
+def add_column(db, t, item):
     m = COLDEF.fullmatch(item)
     if not m:
         raise SqlErr(102, "Incorrect syntax near '%s'." % item[:30], 15)
@@ -878,7 +883,7 @@ def add_column(sess, t, item):
         c = Col(name, 'int')
         c.computed = m.group(2).strip()
     else:
-        base, ut = parse_type(sess.db, m.group(3))
+        base, ut = parse_type(db, m.group(3))
         c = Col(name, base.typ, base.length, base.prec, base.scale, base.null if ut else True)
         c.utype, rest = ut, m.group(5) or ''
         im = P(r"IDENTITY(?: ~\( ~([-+]?\d+) ~, ~([-+]?\d+) ~\))?").search(rest)
@@ -896,11 +901,11 @@ def add_column(sess, t, item):
     dm = P(r"(?:CONSTRAINT {N} )?DEFAULT ~").search(rest)
     if dm:
         end = paren(rest, dm.end()) if rest[dm.end():dm.end() + 1] == '(' else dm.end() + len(rest[dm.end():].split()[0])
-        add_constraint(sess, t, '%sDEFAULT %s FOR [%s]' % ('CONSTRAINT [%s] ' % parts(dm.group(1))[-1] if dm.group(1) else '',
+        add_constraint(db, t, '%sDEFAULT %s FOR [%s]' % ('CONSTRAINT [%s] ' % parts(dm.group(1))[-1] if dm.group(1) else '',
                                                          rest[dm.end():end], name.replace(']', ']]')))
     km = P(r"(?:CONSTRAINT {N} )?(PRIMARY KEY|UNIQUE)(?: (CLUSTERED|NONCLUSTERED))?").search(rest)
     if km:
-        add_constraint(sess, t, '%s%s %s ([%s])' % ('CONSTRAINT [%s] ' % parts(km.group(1))[-1] if km.group(1) else '', km.group(2),
+        add_constraint(db, t, '%s%s %s ([%s])' % ('CONSTRAINT [%s] ' % parts(km.group(1))[-1] if km.group(1) else '', km.group(2),
                                                    km.group(3) or '', name.replace(']', ']]')))
 
 
@@ -917,11 +922,10 @@ def add_index(t, name, cols, kind, unique, pk=False, uq=False):
                       type=kind, unique=unique, pk=pk, uq=uq))
 
 
-def add_constraint(sess, t, item):
+def add_constraint(db, t, item):
     m = CONS.fullmatch(item.strip())
     if not m:
         raise SqlErr(102, "Incorrect syntax near '%s'." % item[:30], 15)
-    db = sess.db if t.id in sess.db.objs else next(d for d in SERVER.dbs.values() if t.id in d.objs and d.objs[t.id] is t)
     kind = 'PK' if m.group(2) and m.group(2).upper().startswith('P') else 'UQ' if m.group(2) else 'C' if m.group(5) else 'F' if m.group(7) else 'D'
     name = parts(m.group(1))[-1] if m.group(1) else '%s__%s__%X' % (kind, t.name[:8], db.next_id + 1)
     if db.find(db.schema_name(t.sch), name):
@@ -937,7 +941,7 @@ def add_constraint(sess, t, item):
                 c.null = False
         add_index(t, name, cols, clustered, True, kind == 'PK', kind == 'UQ')
     elif kind == 'F':
-        ref = Session(sess.login, db).resolve(m.group(8), ('U',))[1]
+        ref = resolve(db, m.group(8), ('U',))[1]
         fk = (ref.id, col_list(t, m.group(7)), col_list(ref, m.group(9)))
     elif kind == 'D':
         column = t.col(parts(m.group(11))[-1])
@@ -954,9 +958,9 @@ def s_alter(sess, m, out):
     db, t = sess.resolve(m.group(1), ('U',))
     for item in split_top(m.group(2)):
         if re.match(r'(CONSTRAINT|PRIMARY|UNIQUE|CHECK|FOREIGN|DEFAULT)\b', item, re.I):
-            add_constraint(Session(sess.login, db), t, re.sub(r'\s+ON\s+\[?PRIMARY\]?\s*$', '', item, flags=re.I))
+            add_constraint(db, t, re.sub(r'\s+ON\s+\[?PRIMARY\]?\s*$', '', item, flags=re.I))
         else:
-            add_column(Session(sess.login, db), t, item)
+            add_column(db, t, item)
     out.done()
 
 
@@ -995,7 +999,7 @@ def s_module(sess, m, out, text):
     db, sid, name = sess.target(m.group(2))
     parent = 0
     if kind == 'TR':
-        parent = Session(sess.login, db).resolve(P(r"ON {N}").search(m.group(3)).group(1), ('U', 'V'))[1].id
+        parent = resolve(db, P(r"ON {N}").search(m.group(3)).group(1), ('U', 'V'))[1].id
     Obj(db, name, sid, kind, parent, text.strip())
     out.done()
 
