@@ -41,6 +41,7 @@ namespace Tests.Sql
             Assert.Equal(50, next.Count);
             Assert.False(page.HaveNext);
             Assert.Equal(2u, page.PageNum);
+            Assert.True(page.HavePrev);
             Assert.Equal(new[] { "150", "1", "item 150", "0" }, Texts(next[49]));
             Assert.Equal(first.Concat(next), raised);
             Assert.Equal(2, pages.Count);
@@ -104,7 +105,8 @@ namespace Tests.Sql
         {
             NodeInfo archive;
             SQLWrapper wrapper = Sql.Connect("Archive", out archive);
-            NodeInfo imports = Sql.Child(wrapper, Sql.Child(wrapper, archive, "Tables"), "dbo.Imports");
+            NodeInfo tables = Sql.Child(wrapper, archive, "Tables");
+            NodeInfo imports = Sql.Child(wrapper, tables, "dbo.Imports");
             string rows = "1" + Field + "Ann" + Field + "12.34" + Field + "2020-04-03 10:00:00.000" + Field + "1" + Row
                 + "2" + Field + "Bob" + Field + Null + Field + Null + Field + "0" + Row;
             List<SQLServerInjectionException> errors = new List<SQLServerInjectionException>();
@@ -121,6 +123,7 @@ namespace Tests.Sql
             Assert.Equal(2u, added);
             Assert.Equal(2627, errors.Single().Number);
             Assert.Equal(imports.Description.obj_id.Id, destination.Id);
+            Assert.Equal(tables.Description.obj_id.Id, destination.Parent.Id);
 
             Assert.Equal(4, wrapper.GetItemsCnt(destination));
             ItemPage page = new ItemPage();

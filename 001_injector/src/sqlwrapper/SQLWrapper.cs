@@ -1212,9 +1212,7 @@ namespace injector.sqlwrapper
                     // before that it is 0 and HaveNext is false. Example: start 100, cnt 100,
                     // total 250 gives true.
                     itemPage.HaveNext = startIndex + cnt < objInfo.LoadInfo.TotalCnt;
-                    // With cnt 100 the second page (start 100) reports no previous page; only
-                    // starts above 100 do.
-                    itemPage.HavePrev = startIndex > cnt;
+                    itemPage.HavePrev = startIndex >= cnt;
                     itemPage.ItemsQnt = Convert.ToUInt32(result.Count);
                     // Page number is 1-based: start 0 gives 1, start 200 gives 3.
                     itemPage.PageNum = Convert.ToUInt32((startIndex + cnt) / cnt);
@@ -1512,7 +1510,7 @@ namespace injector.sqlwrapper
                     var folderInfo = GetObjInfoByUiId(inObjInfo.ParentUIObj.Id);
                     var folderId = new ObjId
                         {
-                            Id = folderInfo.Id,
+                            Id = inObjInfo.ParentUIObj.Id,
                             RootId = databaseId.Id,
                             SubId = databaseId.SubId,
                             Type = (uint) folderInfo.Type,
