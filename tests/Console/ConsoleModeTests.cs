@@ -56,7 +56,8 @@ namespace Tests.Console
         {
             string dir = TempDir();
 
-            var run = Run("/e", "/items:{" + Inbox + ", A-0-0-4-1:9-0-0-3}", "/outdir:" + Win(dir), "/pstencoding:unicode");
+            // The items switch comes first: the mode that follows still lets it take a message ID.
+            var run = Run("/items:{" + Inbox + ", A-0-0-4-1:9-0-0-3}", "/e", "/outdir:" + Win(dir), "/pstencoding:unicode");
 
             Assert.Equal(0, run.ExitCode);
             Assert.Equal(new[] { "3-0-0.txt", "4-0-0.txt", "6-0-0.txt", "A-0-0.txt" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n));
@@ -88,6 +89,24 @@ namespace Tests.Console
             Assert.Equal(new[] { "Starting opening EDB: ", "EDB open time: ", "Starting indexing: ", "Indexing time: ", "Starting saving: ", "Save time: " },
                 run.Lines.Select(line => line.Substring(0, line.IndexOf(": ") + 2)));
             Assert.Equal(new[] { "3-0-0.txt", "4-0-0.txt" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n));
+
+            // Recursive: saving starts once, after the subfolders' items too, and ends once.
+            dir = TempDir();
+            run = Run("/pm", "/items:{1}", "/r", "/itemscount:10", "/outdir:" + Win(dir));
+            Assert.Equal(0, run.ExitCode);
+            Assert.Equal(new[] { "Starting saving", "Save time" }, run.Lines.Skip(4).Select(line => line.Substring(0, line.IndexOf(':'))));
+            Assert.Equal(new[] { "3-0-0.txt", "4-0-0.txt", "6-0-0.txt", "A-0-0.txt" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n));
+        }
+
+        [Theory]
+        [InlineData("8-0-0-3-0:1-0-0-2")]
+        [InlineData("7-0-0-3-0:5-0-0-3")]
+        public void C6_PageExportOfAnEmptyFolderEndsWithNoItems(string folder)
+        {
+            var run = Run("/pm", "/items:{" + folder + "}", "/itemscount:3", "/outdir:" + Win(TempDir()));
+
+            Assert.Equal(1, run.ExitCode);
+            Assert.Equal("No items for exporting.", run.Lines.Last());
         }
 
         [Theory]
@@ -178,9 +197,11 @@ namespace Tests.Console
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process process = Process.Start(start))
             {
-                string output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(60000), "the run hangs");
-                return new Result { ExitCode = process.ExitCode, Lines = output.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries) };
+                var output = process.StandardOutput.ReadToEndAsync();
+                bool exited = process.WaitForExit(60000);
+                if (!exited) process.Kill();
+                Assert.True(exited, "the run hangs");
+                return new Result { ExitCode = process.ExitCode, Lines = output.Result.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries) };
             }
         }
 

@@ -10,6 +10,7 @@ namespace orui_classic
     using System.Diagnostics;
     using System.Globalization;
     using System.IO;
+    using System.Linq;
     using System.Threading;
     using WELVATOR;
     using WELVATOR.UGControls;
@@ -78,12 +79,12 @@ namespace orui_classic
             _controller.RealtimeIndexEnded += OnRealtimeIndexEnded;
             if (_esrParameter == EsrParametrs._Pm)
             {
-                // The stopwatch is started here only for page export. WriteTime in StartIndexing
-                // then reports the open time.
+                // The start message is written only for page export. WriteTime in StartIndexing
+                // reports the open time in every mode.
                 WriteText(Inst.Resource("App/Resources/DllStrings/"+Inst.CurrentProduct+"/StartOpenEDBMsg", "Starting opening EDB: ") + DateTime.Now);
-                _stopWatch.Reset();
-                _stopWatch.Start();
             }
+            _stopWatch.Reset();
+            _stopWatch.Start();
 
             _controller.ConnectConsoleRecoverer(_FilePaths[0]);
             _controller.SetFilter(0, false);
@@ -102,7 +103,7 @@ namespace orui_classic
             {
                 StartSearch();
             }
-            if ((_esrParameter == EsrParametrs._Pm) && _pmItems.Count > 0)
+            if (_esrParameter == EsrParametrs._Pm)
             {
                 CheckPmEndCollection();
             }
@@ -281,7 +282,7 @@ namespace orui_classic
 
         /// <summary>
         /// In plain export, a finished recover ends the run. In page export, another batch is
-        /// started until _remainingItemsCount reaches 0.
+        /// started until _remainingItemsCount reaches 0 or no item is left in the queue.
         /// </summary>
         private QueryState OnRecoverFinished()
         {
@@ -293,7 +294,7 @@ namespace orui_classic
                 }
                 else if (_esrParameter == EsrParametrs._Pm)
                 {
-                    if (_remainingItemsCount == 0)
+                    if ((_remainingItemsCount == 0) || (_pmItems.Count == 0))
                     {
                         WriteTime(Inst.Resource("App/Resources/DllStrings/" + Inst.CurrentProduct + "/SaveTimeConsoleMsg", "Save time: "));
                         _operationCompleted = true;
@@ -687,6 +688,11 @@ namespace orui_classic
                     {
                         _controller.GetItems(obj, false);
                     }
+                    else if ((_esrParameter == EsrParametrs._Pm) && ItemInItemsList(obj))
+                    {
+                        // An empty folder brings no ItemGot that would start the saving.
+                        CheckPmEndCollection();
+                    }
                     CheckEndOperation();
                 }
             }
@@ -729,8 +735,9 @@ namespace orui_classic
         }
 
         /// <summary>
-        /// Saving starts only after every requested folder has received all of its items and
-        /// indexing has finished. Requested messages do not hold up the start.
+        /// Saving starts only after every requested folder (with the recursive switch, and its
+        /// descendants) has received all of its items and indexing has finished, and only once.
+        /// Requested messages do not hold up the start.
         /// </summary>
         private void CheckPmEndCollection()
         {
@@ -741,7 +748,7 @@ namespace orui_classic
                 bool returnValue = true;
                 foreach (ItemStruct item in _esrItems)
                 {
-                    if ((item.Item == null) || (item.Item.Items.Count < item.Item.Node.TotalItemsCount))
+                    if (!CheckParams(item.Item))
                     {
                         if (item.Type != ItemType.Email)
                         {
@@ -750,7 +757,7 @@ namespace orui_classic
                         }
                     }
                 }
-                if (returnValue && _indexCompleted)
+                if (returnValue && _indexCompleted && _isFirstSaving)
                 {
                     _stopWatch.Reset();
                     _stopWatch.Start();
@@ -766,7 +773,7 @@ namespace orui_classic
         /// <summary>
         /// Splits the saving into batches. If the queue already holds the requested count, one
         /// batch of exactly that size is sent. Otherwise the whole queue is sent and the remainder
-        /// is reduced, and later calls send what is left.
+        /// is reduced, and later calls send the items queued since.
         /// </summary>
         private void StartPmSaving()
         {
@@ -783,9 +790,9 @@ namespace orui_classic
                 _isFirstSaving = false;
             }
 
-            // Example: with a count of 50 and 80 queued items, the first 50 are saved and no
-            // further batch follows.
-            if (_pmItems.Count >= _itemsCount)
+            // Example: with a count of 50 and 80 queued items before any batch, the first 50 are
+            // saved and no further batch follows.
+            if ((_pmItems.Count >= _itemsCount) && (_remainingItemsCount == _itemsCount))
             {
                 _remainingItemsCount = 0;
                 StartPmSaving(_itemsCount);
@@ -793,11 +800,11 @@ namespace orui_classic
             }
 
             // Example: with a count of 50 and 30 queued items, 30 are saved and 20 remain. Each
-            // batch copies from the start of _pmItems, because the queue is never trimmed.
+            // batch takes its items off the queue, so the next one starts with new items.
             if(_remainingItemsCount >= _pmItems.Count)
             {
-                this.StartPmSaving(_pmItems.Count);
                 _remainingItemsCount -= _pmItems.Count;
+                this.StartPmSaving(_pmItems.Count);
                 return;
             }
 
@@ -807,13 +814,14 @@ namespace orui_classic
         }
 
         /// <summary>
-        /// Sends the first itemsCount queued IDs as one recover request into EsrOutDir. itemsCount
-        /// must not exceed _pmItems.Count.
+        /// Sends the first itemsCount queued IDs as one recover request into EsrOutDir and takes
+        /// them off the queue. itemsCount must not exceed _pmItems.Count.
         /// </summary>
         private void StartPmSaving(int itemsCount)
         {
             var pmItemsArray = new ObjId[itemsCount];
             Array.Copy(_pmItems.ToArray(), pmItemsArray, itemsCount);
+            _pmItems.RemoveRange(0, itemsCount);
             Recover recData = new Recover { Fname = EsrOutDir, Items = new List<ObjId>(pmItemsArray) };
             UGController.SetEncoding(ref recData, _controller);
             _controller.m_client.Recover(recData);
@@ -922,6 +930,8 @@ namespace orui_classic
                 {
                     return ConsoleResult.BadArgsCount;
                 }
+                // The items switch is read after the others, since the mode decides which IDs it takes.
+                esrParametrs = esrParametrs.OrderBy(p => p.ToLower().StartsWith(_Items.ToString()) && !p.ToLower().StartsWith(_ItemsCount.ToString())).ToArray();
                 for (int counter = 0; counter < esrParametrs.Length; counter++)
                 {
                     // Every mode switch can be set only once. A second mode switch returns
@@ -1516,9 +1526,9 @@ namespace orui_classic
 
         /// <summary>
         /// Tests whether a node has all the data its mode needs: child nodes for folder listing,
-        /// items for message listing, the item count for folder details, and attachment replies for
-        /// attachment export. With the recursive switch, the same test must also pass for every
-        /// descendant.
+        /// items for message listing and page export, the item count for folder details, and
+        /// attachment replies for attachment export. With the recursive switch, the same test must
+        /// also pass for every descendant.
         /// </summary>
         private bool CheckParams(TreeNodeStruct item)
         {
@@ -1533,7 +1543,7 @@ namespace orui_classic
                 {
                     returnValue = (item.SubNodes.Count >= item.Node.TotalNodesCount) && item.Node.SubnodesCountGot;
                 }
-                else if (_esrParameter == EsrParametrs._Lm)
+                else if ((_esrParameter == EsrParametrs._Lm) || (_esrParameter == EsrParametrs._Pm))
                 {
                     returnValue = (item.Items.Count == item.Node.TotalItemsCount) && item.Node.ItemsCountGot;
                 }
@@ -1556,9 +1566,10 @@ namespace orui_classic
                     }
                     else
                     {
-                        if (_esrParameter == EsrParametrs._Lm)
+                        if ((_esrParameter == EsrParametrs._Lm) || (_esrParameter == EsrParametrs._Pm))
                         {
-                            // A recursive message listing also needs the complete child list.
+                            // A recursive message listing or page export also needs the complete
+                            // child list.
                             // Without it, missing subfolders would pass the check vacuously.
                             if ((item.SubNodes.Count < item.Node.TotalNodesCount) || !item.Node.SubnodesCountGot)
                             {
