@@ -264,7 +264,7 @@ namespace orui_classic
                         Log(Installation.LogType.error, "WriteReportToDisk Error: " + e.Message + " "+ e.StackTrace);
                     }
                     #endregion Remove <A href="openfile:
-                    System.IO.File.WriteAllText(Path.Combine(path, filename), stroutputhtml);
+                    System.IO.File.WriteAllText(Path.Combine(path, filename), stroutputhtml, Encoding.Unicode);
 					ReportPath = Path.Combine(path, filename);
 					// The completion event is raised only for a finished report. Intermediate
 					// saves write the file and update ReportPath without signalling.
