@@ -148,6 +148,8 @@ namespace Tests.Console
         [InlineData("/lh", "Empty /items parameter.", 3)]
         [InlineData("/lh /items:{2-0-0-3-0}", "Incorrect item ID.", 3)]
         [InlineData("/fd /items:{63-0-0-3-0:1-0-0-2}", "Item(s) not found.", 1)]
+        [InlineData("/ea /items:{63-0-0-3-0:1-0-0-2} /outdir:\\tmp", "Item(s) not found.", 1)]
+        [InlineData("/pm /items:{63-0-0-3-0:1-0-0-2} /itemscount:3 /outdir:\\tmp", "Item(s) not found.", 1)]
         public void C9_UsageErrorsPrintTheirMessageAndCode(string switches, string message, int exitCode)
         {
             var run = Run(switches.Split(' '));

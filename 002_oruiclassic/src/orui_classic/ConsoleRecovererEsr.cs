@@ -600,6 +600,11 @@ namespace orui_classic
                     else if (CheckAllNodesGot(_nodeList))
                     {
                         CheckExistsItems();
+                        if (_esrParameter == EsrParametrs._Pm)
+                        {
+                            // A folder that is not found no longer holds up the saving.
+                            CheckPmEndCollection();
+                        }
                     }
                     CheckEndOperation();
                 }
@@ -735,8 +740,9 @@ namespace orui_classic
         }
 
         /// <summary>
-        /// Saving starts only after every requested folder (with the recursive switch, and its
-        /// descendants) has received all of its items and indexing has finished, and only once.
+        /// Saving starts only after every requested folder that was found (with the recursive
+        /// switch, and its descendants) has received all of its items and indexing has finished,
+        /// and only once.
         /// Requested messages do not hold up the start.
         /// </summary>
         private void CheckPmEndCollection()
@@ -748,7 +754,7 @@ namespace orui_classic
                 bool returnValue = true;
                 foreach (ItemStruct item in _esrItems)
                 {
-                    if (!CheckParams(item.Item))
+                    if (!CheckParams(item.Item) && !item.ItemNotFind)
                     {
                         if (item.Type != ItemType.Email)
                         {
@@ -1499,8 +1505,9 @@ namespace orui_classic
                         foreach (ItemStruct item in _esrItems)
                         {
                             // Attachment export is finished only when every requested message has
-                            // been handled and every requested folder has all of its item replies.
-                            if (!item.IsCompleted)
+                            // been handled and every requested folder that was found has all of its
+                            // item replies.
+                            if (!item.IsCompleted && !item.ItemNotFind)
                             {
                                 if ((item.Type != ItemType.Folder) || !CheckParams(item.Item))
                                 {
