@@ -220,7 +220,10 @@ namespace Tests.Ews
 
             Assert.Throws<EswMailboxMismatchException>(() => wrapper.CreateItemInFolder(inbox.Description.obj_id, other, true));
             Assert.Throws<EswExportToMailboxRootException>(() => wrapper.CreateItemInFolder(mailbox.Description.obj_id, xml));
+            // A server of another version is refused, whether its name resolves to several addresses or to one.
             original.dbVersion = "2010";
+            Assert.Throws<EswFindMailboxException>(() => new ESWrapper().Connect(original));
+            original.domain = "localhost";
             Assert.Throws<EswFindMailboxException>(() => new ESWrapper().Connect(original));
         }
 

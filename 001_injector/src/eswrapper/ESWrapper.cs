@@ -355,12 +355,11 @@ public class ESWrapper : iInjector
 			bDebug=IsDebugMode(ref username);
 		}
 		// With one or two resolved addresses, the first one is used directly. That path has no
-		// port-443 probe and passes keepDomainInUsername as false. It also leaves the
-		// original-mailbox arguments at their defaults, so no DBVersion check runs on it.
+		// port-443 probe and passes keepDomainInUsername as false.
 		List<string> domainIPList = GetDomainIPList(domain, bDefaultCredential, ref username, keepDomainInUsername);
 		if (domainIPList.Count < 3 && domainIPList.Count != 0)
 		{
-			return Connect(domain, domainIPList[0], username, password, smtp, bDefaultCredential, bIsPublicFolder,/* keepDomainInUsername=*/false);
+			return Connect(domain, domainIPList[0], username, password, smtp, bDefaultCredential, bIsPublicFolder,/* keepDomainInUsername=*/false, bIsOriginal, sDBVersion);
 		}
 		ConnectionNodes retVal = null;
 		bool ret443 = false;
