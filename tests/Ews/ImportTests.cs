@@ -128,6 +128,9 @@ namespace Tests.Ews
             // A time zone the server does not know is replaced with UTC.
             AssertProperties(Import(wrapper, calendar, Recovery("Appointment", "IPM.Appointment", "Meeting on Mars",
                 typed + "<StartTimeZone>Mars Standard Time</StartTimeZone><EndTimeZone>Mars Standard Time</EndTimeZone>")), "TimeZone: (UTC) Coordinated Universal Time");
+            // A start time zone alone is enough.
+            AssertProperties(Import(wrapper, calendar, Recovery("Appointment", "IPM.Appointment", "Start zone only",
+                typed + "<StartTimeZone>W. Europe Standard Time</StartTimeZone>")), "TimeZone: (UTC+01:00) Amsterdam, Berlin, Bern, Rome, Stockholm, Vienna");
         }
 
         [Fact]

@@ -777,7 +777,7 @@ namespace injector.eswrapper
             if (FindTimeZoneOnServer(calItem.StartTimeZone.Id) == null)
                 calItem.StartTimeZone.Id = "UTC";
 
-            if (FindTimeZoneOnServer(calItem.EndTimeZone.Id) == null)
+            if (calItem.EndTimeZone != null && FindTimeZoneOnServer(calItem.EndTimeZone.Id) == null)
                 calItem.EndTimeZone.Id = "UTC";
         }
 
