@@ -243,13 +243,16 @@ namespace Tests.Ews
                 NodeInfo inbox = Ews.Folder(wrapper, mailbox, "Inbox");
                 ItemInfo report = Ews.Item(wrapper, inbox, "Quarterly report");
                 DataInfo original = wrapper.GetDataItem(report.Description.obj_id);
-                DataInfo again = Import(wrapper, Ews.Folder(wrapper, inbox, "Projects"), wrapper.CreateItemXml(report.Description.obj_id));
+                string xml = wrapper.CreateItemXml(report.Description.obj_id);
+                DataInfo again = Import(wrapper, Ews.Folder(wrapper, inbox, "Projects"), xml);
 
                 Func<DataInfo, IEnumerable<string>> rows = d => View(d, ViewMode.PROPERTIES).Table.Data.Select(r => r[0] + ": " + r[1]);
                 Assert.Equal(rows(original), rows(again));
                 Assert.Equal(View(original, ViewMode.ATTACHMENTS).Files.Select(f => f.Name + f.AType + Convert.ToBase64String(f.Body ?? new byte[0])),
                     View(again, ViewMode.ATTACHMENTS).Files.Select(f => f.Name + f.AType + Convert.ToBase64String(f.Body ?? new byte[0])));
                 Assert.Equal(View(original, ViewMode.HTMLBODY).StringValue, View(again, ViewMode.HTMLBODY).StringValue);
+                // The XML has no ItemPathFull or ItemClassType; a refused import of it still ends in the wrapper's error.
+                Assert.Throws<EswExportToMailboxRootException>(() => wrapper.CreateItemInFolder(mailbox.Description.obj_id, xml));
             }
             finally
             {

@@ -65,14 +65,14 @@ namespace injector.eswrapper
 
         public static void WriteError(Exception ex, String xml)
         {
-            // The +14 and +15 are the lengths of the opening tags. If a tag is missing IndexOf
-            // gives -1, so the start becomes 13 or 14 and Substring may throw outside the try.
+            // The +14 and +15 are the lengths of the opening tags. A missing tag leaves its value
+            // empty.
             int bin = xml.IndexOf("<ItemPathFull>") + 14;
-            int ein = xml.IndexOf("</ItemPathFull>", bin);
-            String ItemPathFull = "ItemPathFull: " + xml.Substring(bin, ein - bin);
+            int ein = bin < 14 ? -1 : xml.IndexOf("</ItemPathFull>", bin);
+            String ItemPathFull = "ItemPathFull: " + (ein < 0 ? "" : xml.Substring(bin, ein - bin));
             bin = xml.IndexOf("<ItemClassType>") + 15;
-            ein = xml.IndexOf("</ItemClassType>", bin);
-            String ItemClassType = "ItemClassType: " + xml.Substring(bin, ein - bin);
+            ein = bin < 15 ? -1 : xml.IndexOf("</ItemClassType>", bin);
+            String ItemClassType = "ItemClassType: " + (ein < 0 ? "" : xml.Substring(bin, ein - bin));
 
             lock (synch)
             {
