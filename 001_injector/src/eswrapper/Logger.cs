@@ -49,7 +49,7 @@ namespace injector.eswrapper
                     WriteLine(DateTime.Now.ToString());
                     string str = "Exception Type: " + ex.GetType().ToString();
                     WriteLine(str);
-                    str = "Source: " + ex.Source.ToString();
+                    str = "Source: " + ex.Source;
                     WriteLine(str);
                     str = "Message: " + ex.Message;
                     WriteLine(str);
@@ -84,7 +84,7 @@ namespace injector.eswrapper
                     WriteLine(ItemClassType);
                     string str = "Exception Type: " + ex.GetType().ToString();
                     WriteLine(str);
-                    str = "Source: " + ex.Source.ToString();
+                    str = "Source: " + ex.Source;
                     WriteLine(str);
                     str = "Message: " + ex.Message;
                     WriteLine(str);
