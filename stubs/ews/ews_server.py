@@ -595,6 +595,9 @@ class Handler(BaseHTTPRequestHandler):
         self.wfile.write(body)
 
     def do_GET(self):
+        # The web root asks for credentials, as on a server whose site takes Windows authentication.
+        if self.account() is None:
+            return self.send(401, b'Unauthorized', 'text/plain', (('WWW-Authenticate', 'Basic realm="localhost"'),))
         self.send(200 if self.path == '/' else 404, b'EWS stand-in', 'text/plain')
 
     def account(self):

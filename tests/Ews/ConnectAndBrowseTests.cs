@@ -87,6 +87,7 @@ namespace Tests.Ews
         public void GetDiagnosticsForExpertReportsNothingForGoodParametersAndATokenForABadPasswordOrHost()
         {
             ESWrapper wrapper = new ESWrapper();
+            // The stand-in's web root answers 401 to the port check, which still shows that port 443 answers.
             Assert.Null(wrapper.GetDiagnosticsForExpert("localhost", EwsServerFixture.User, EwsServerFixture.Password, "jdoe@localhost"));
             // The code maps a message holding "401" to LoginError; Mono's SOAP client leaves the status out of
             // its message ("The request failed with HTTP status {0}: {1}."), so the token is UnknownError here.

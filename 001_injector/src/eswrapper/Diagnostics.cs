@@ -327,11 +327,16 @@ namespace injector.eswrapper
             }
             catch (WebException webEx)
             {
-                // A certificate trust failure still proves the port answered, so it counts as
-                // reachable. All other web errors are thrown.
+                // A certificate trust failure or an HTTP error status still proves the port
+                // answered, so it counts as reachable. All other web errors are thrown.
                 if (webEx.Status == WebExceptionStatus.TrustFailure)
                 {
                     Logger.WriteLine("Connection to 443 succeeded, server certificate is not trusted");
+                    return true;
+                }
+                if (webEx.Status == WebExceptionStatus.ProtocolError)
+                {
+                    webEx.Response.Close();
                     return true;
                 }
                 throw;
