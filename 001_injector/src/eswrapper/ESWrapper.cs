@@ -425,10 +425,10 @@ public class ESWrapper : iInjector
 			Logger.WriteLine(string.Format("Connecting time: {0}", DateTime.Now.ToString("HH:mm:ss")));
 			Logger.WriteLine(string.Format("ConnectToMailbox: domain - {0}; name - {1}; smtp - {2}", domainIP, userName, smtp));
 			// One server id per domain string, shared by every mailbox connected under that
-			// domain. The lookup runs outside the lock.
-			if (!mapIdServer.TryGetValue(domain, out idServer))
+			// domain.
+			lock (csIdCount)
 			{
-				lock (csIdCount)
+				if (!mapIdServer.TryGetValue(domain, out idServer))
 				{
 					idServer = ++idCount;
 					mapIdServer.Add(domain, idServer);
