@@ -717,9 +717,12 @@ public class ESWrapper : iInjector
 			// Counts are completed before the entities are stored. AddObjectToIdTable keeps an
 			// existing entry's ID but takes the new counts.
 			mailbox.UpdateSubFoldersCnt(ref entInfos);
-			foreach (var ent in entInfos) // all new data
+			lock (csIdTableLock)
 			{
-				AddObjectToIdTable(ent);
+				foreach (var ent in entInfos) // all new data
+				{
+					AddObjectToIdTable(ent);
+				}
 			}
 			return retList;
 		}
