@@ -126,17 +126,19 @@ namespace injector.eswrapper
             try
             {
                 Logger.WriteLine("GetDirectoryEntry propName: " + propName);
-                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE");
-                // Throws when RootDSE has no value for the property; the catch wraps it in an
-                // EswADException.
-                string dsPath = (string)rootDSE.Properties[propName][0];
-                Logger.WriteLine("GetDirectoryEntry path: " + dsPath);
-
-                return new DirectoryEntry
+                using (DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE"))
                 {
-                    Path = "LDAP://" + dsPath,
-                    AuthenticationType = AuthenticationTypes.None
-                };
+                    // Throws when RootDSE has no value for the property; the catch wraps it in an
+                    // EswADException.
+                    string dsPath = (string)rootDSE.Properties[propName][0];
+                    Logger.WriteLine("GetDirectoryEntry path: " + dsPath);
+
+                    return new DirectoryEntry
+                    {
+                        Path = "LDAP://" + dsPath,
+                        AuthenticationType = AuthenticationTypes.None
+                    };
+                }
             }
             catch (Exception e) { throw new EswADException(e.Message, e); }
         }
