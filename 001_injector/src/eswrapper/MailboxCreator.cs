@@ -142,12 +142,15 @@ namespace injector.eswrapper
             cmd.Parameters.Add("ManagedFolderMailboxPolicy", newMailbox.ManagedFolderMailboxPolicy);
             cmd.Parameters.Add("ActiveSyncMailboxPolicy", newMailbox.ActiveSyncMailboxPolicy);
 
-            Remote_runspace.Open();
-            Pipeline pipeline = Remote_runspace.CreatePipeline();
-            pipeline.Commands.Add(cmd);
+            Collection<PSObject> results;
+            using (Remote_runspace)
+            {
+                Remote_runspace.Open();
+                Pipeline pipeline = Remote_runspace.CreatePipeline();
+                pipeline.Commands.Add(cmd);
 
-            Collection<PSObject> results = pipeline.Invoke();
-            Remote_runspace.Dispose();
+                results = pipeline.Invoke();
+            }
             if (results.Count > 0)
             {
                 System.Console.WriteLine("SUCCESS");
