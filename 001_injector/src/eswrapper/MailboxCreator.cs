@@ -182,10 +182,10 @@ namespace injector.eswrapper
            
 
             using (Runspace Remote_runspace = RunspaceFactory.CreateRunspace(connection))
+            using (PowerShell shell = PowerShell.Create())
             {
 
                 Remote_runspace.Open();
-                PowerShell shell = PowerShell.Create();
                 shell.Runspace = Remote_runspace;
                 shell.AddCommand("Get-ExchangeServer");
                 Collection<PSObject> results = shell.Invoke();
