@@ -289,22 +289,24 @@ namespace injector.eswrapper
             }
 
             host = host.Trim();
-            var pingSender = new Ping();
-            // Waits up to 10000 ms, that is 10 seconds. Errors such as a name that cannot be
-            // resolved are thrown, not returned as false.
-            var reply = pingSender.Send(host, 10000);
-            Logger.WriteLine("Pinging IP: " + host);
-            if (reply.Status == IPStatus.Success)
+            using (var pingSender = new Ping())
             {
-                Logger.WriteLine("Pinged Successfully");
-                return true;
-            }
-            if (reply.Status == IPStatus.TimedOut)
-            {
-                Logger.WriteLine("[WARNING] PingServer: TimeOut");
+                // Waits up to 10000 ms, that is 10 seconds. Errors such as a name that cannot be
+                // resolved are thrown, not returned as false.
+                var reply = pingSender.Send(host, 10000);
+                Logger.WriteLine("Pinging IP: " + host);
+                if (reply.Status == IPStatus.Success)
+                {
+                    Logger.WriteLine("Pinged Successfully");
+                    return true;
+                }
+                if (reply.Status == IPStatus.TimedOut)
+                {
+                    Logger.WriteLine("[WARNING] PingServer: TimeOut");
+                    return false;
+                }
                 return false;
             }
-            return false;
         }
 
         /// <summary>
