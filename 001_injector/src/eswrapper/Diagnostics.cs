@@ -348,13 +348,15 @@ namespace injector.eswrapper
             {
                 Logger.WriteLine("Connection to 443 failed: " + response.StatusDescription);
                 // BadRequest means the server answered, so it counts as reachable. Other non-OK
-                // codes return false without closing the response.
+                // codes return false.
                 if (response.StatusCode == HttpStatusCode.BadRequest)
                 {
+                    response.Close();
                     return true;
                 }
                 else
                 {
+                    response.Close();
                     return false;
                 }
             }
