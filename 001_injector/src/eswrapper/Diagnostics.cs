@@ -372,24 +372,26 @@ namespace injector.eswrapper
         private static bool FindmailboxInAD(string DE, string mailboxGUID)
         {
             
-            DirectorySearcher search = new DirectorySearcher(DE);
-            // The mailbox GUID is converted to the form that matches the binary msExchMailboxGuid
-            // attribute in the LDAP filter.
-            string dirSrch = "(&(objectClass=user)(msExchMailboxGuid=" + ESWUtils.GetADGuidString(mailboxGUID) + "))";
-
-            search.Filter = dirSrch;
-            search.SearchScope = SearchScope.Subtree;
-            search.PropertiesToLoad.Add("mail");
-            search.PropertiesToLoad.Add("displayname");
-            search.PropertiesToLoad.Add("samaccountname");
-
-            SearchResult result = search.FindOne();
-            if (result == null)
+            using (DirectorySearcher search = new DirectorySearcher(DE))
             {
-                throw new EswFindMailboxException("@@##RCanNotFindMailboxInADText@@");
-            }
+                // The mailbox GUID is converted to the form that matches the binary msExchMailboxGuid
+                // attribute in the LDAP filter.
+                string dirSrch = "(&(objectClass=user)(msExchMailboxGuid=" + ESWUtils.GetADGuidString(mailboxGUID) + "))";
 
-            return true;
+                search.Filter = dirSrch;
+                search.SearchScope = SearchScope.Subtree;
+                search.PropertiesToLoad.Add("mail");
+                search.PropertiesToLoad.Add("displayname");
+                search.PropertiesToLoad.Add("samaccountname");
+
+                SearchResult result = search.FindOne();
+                if (result == null)
+                {
+                    throw new EswFindMailboxException("@@##RCanNotFindMailboxInADText@@");
+                }
+
+                return true;
+            }
         }
 
         private static bool HardCheckDomainName(string domain)
