@@ -1628,7 +1628,11 @@ namespace injector.eswrapper
                 // succeeded or failed.
                 itemParser = null;
 
-                long l_bytes = Process.GetCurrentProcess().WorkingSet64;
+                long l_bytes;
+                using (Process current = Process.GetCurrentProcess())
+                {
+                    l_bytes = current.WorkingSet64;
+                }
                 if (l_bytes > (500 * 1024 * 1024))
                 {
                     GC.Collect();
