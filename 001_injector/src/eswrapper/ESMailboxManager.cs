@@ -520,9 +520,7 @@ namespace injector.eswrapper
             if (szFolderPath == null)
                 return null;
 
-            // Substring(0, 2) throws ArgumentOutOfRangeException for a path shorter than two
-            // characters.
-            if (szFolderPath.Substring(0, 2).CompareTo("//") == 0)
+            if (szFolderPath.StartsWith("//"))
                 szFolderPath = szFolderPath.Substring(2);
 
             BaseFolderType fBase = null;
