@@ -490,7 +490,7 @@ namespace injector.eswrapper
 
                 if (getFolderResponse.ResponseMessages.Items[0].ResponseClass == ResponseClassType.Error)
                 {
-                    Trace.WriteLine("[ERROR] GetFullFolderID: {0}", folderID);
+                    Trace.WriteLine(string.Format("[ERROR] GetFullFolderID: {0}", folderID));
                     return null;
                 }
 
@@ -502,7 +502,7 @@ namespace injector.eswrapper
             }
             catch (Exception e)
             {
-                Trace.WriteLine("[ERROR] GetFullFolderID: {0}", e.Message);
+                Trace.WriteLine(string.Format("[ERROR] GetFullFolderID: {0}", e.Message));
                 return null;
             }
         }
