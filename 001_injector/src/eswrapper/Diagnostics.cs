@@ -230,6 +230,12 @@ namespace injector.eswrapper
             }
             catch (Exception)
             {
+                // A check that failed without an exception, such as a ping that timed out, leaves
+                // no error text to add.
+                if (di.errMessage == null)
+                {
+                    return diagBuilder;
+                }
                 // A message starting with "@" is already a resource token, so it is appended as
                 // is; other text is inserted as a parameter.
                 if (!di.errMessage.StartsWith("@"))
