@@ -57,6 +57,26 @@ namespace Tests.Ews
             return string.Format("{0:dd MMM, yyyy HH:mm:ss}", new DateTime(2020, month, day, hour, minute, 0));
         }
 
+        static IEnumerable<string> Rows(DataInfo data)
+        {
+            return View(data, ViewMode.PROPERTIES).Table.Data.Select(row => row[0] + ": " + row[1]);
+        }
+
+        /// <summary>CreateItemXml on a machine whose culture writes dates month first (en-US).</summary>
+        static string CreateItemXmlInEnglish(ESWrapper wrapper, ItemInfo item)
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                return wrapper.CreateItemXml(item.Description.obj_id);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         [Fact]
         public void ImportsNoteMeetingReportAndPostWithRecipientsAndAttachments()
         {
@@ -156,17 +176,21 @@ namespace Tests.Ews
             NodeInfo mailbox;
             ESWrapper wrapper = Ews.Connect(out mailbox);
             NodeInfo contacts = Ews.Folder(wrapper, mailbox, "Contacts");
-            DataInfo contact = Import(wrapper, contacts, Recovery("Contact", "IPM.Contact", "Bob Roe",
+            ItemInfo bob = wrapper.CreateItemInFolder(contacts.Description.obj_id, Recovery("Contact", "IPM.Contact", "Bob Roe",
                 "<CompleteName><Firstname>Bob</Firstname><LastName>Roe</LastName></CompleteName><FileAs>Roe, Bob</FileAs><CompanyName>Contoso</CompanyName>"
-                + "<JobTitle>Engineer</JobTitle><Birthday>01.02.1980 00:00:00</Birthday><Children><Child>Ann</Child></Children>"
+                + "<JobTitle>Engineer</JobTitle><Birthday>01.02.1980 00:00:00</Birthday><WeddingAnniversary>05.06.2005 00:00:00</WeddingAnniversary><Children><Child>Ann</Child></Children>"
                 + "<EmailAddresses><DictionaryEntry><Key>EmailAddress1</Key><Value>bob@example.com</Value><Name>Bob Roe</Name></DictionaryEntry></EmailAddresses>"
                 + "<PhoneNumbers><DictionaryEntry><Key>BusinessPhone</Key><Value>+49 30 1234</Value></DictionaryEntry></PhoneNumbers><PhysicalAddresses><DictionaryEntry>"
                 + "<Key>Business</Key><Street>Main St 1</Street><City>Berlin</City><PostalCode>10115</PostalCode><Country>Germany</Country></DictionaryEntry></PhysicalAddresses>",
                 "<Attachments>" + File("ContactPicture.jpg", "/9j/4AAQ", "<IsContactPhoto>1</IsContactPhoto>") + "</Attachments>"));
+            DataInfo contact = wrapper.GetDataItem(bob.Description.obj_id);
             AssertProperties(contact, "GivenName: Bob", "Surname: Roe", "FileAs: Roe, Bob", "CompanyName: Contoso", "JobTitle: Engineer", "Children: Ann",
                 "Birthday: " + string.Format("{0:dd MMM, yyyy HH:mm:ss}", new DateTime(1980, 2, 1)), "EmailAddress1: bob@example.com", "BusinessPhone: +49 30 1234",
                 "BusinessAddressStreet: Main St 1", "BusinessAddressCity: Berlin", "BusinessAddressPostalCode: 10115", "BusinessAddressCountryOrRegion: Germany");
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0x00, 0x10 }, View(contact, ViewMode.ATTACHMENTS).Files.Single(f => f.Name == "ContactPicture.jpg").Body);
+            // Written on an en-US machine, the XML imports with the same birthday and anniversary.
+            AssertProperties(Import(wrapper, contacts, CreateItemXmlInEnglish(wrapper, bob)), "Birthday: " + string.Format("{0:dd MMM, yyyy HH:mm:ss}", new DateTime(1980, 2, 1)),
+                "Anniversary: " + string.Format("{0:dd MMM, yyyy HH:mm:ss}", new DateTime(2005, 6, 5)));
 
             ItemInfo list = wrapper.CreateItemInFolder(contacts.Description.obj_id, Recovery("DistList", "IPM.DistList", "Team list",
                 "<FileAs>Team list</FileAs><Members><Member><Key>m1</Key><Status>Normal</Status><Mailbox><Name>Bob Roe</Name><Address>bob@example.com</Address>"
@@ -233,31 +257,20 @@ namespace Tests.Ews
         [Fact]
         public void CreateItemXmlGivesRecoveryXmlThatImportsAsTheSameMessage()
         {
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            // The writer prints dates in the current culture and the reader parses them as de-DE.
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            try
-            {
-                NodeInfo mailbox;
-                ESWrapper wrapper = Ews.Connect(out mailbox);
-                NodeInfo inbox = Ews.Folder(wrapper, mailbox, "Inbox");
-                ItemInfo report = Ews.Item(wrapper, inbox, "Quarterly report");
-                DataInfo original = wrapper.GetDataItem(report.Description.obj_id);
-                string xml = wrapper.CreateItemXml(report.Description.obj_id);
-                DataInfo again = Import(wrapper, Ews.Folder(wrapper, inbox, "Projects"), xml);
+            NodeInfo mailbox;
+            ESWrapper wrapper = Ews.Connect(out mailbox);
+            NodeInfo inbox = Ews.Folder(wrapper, mailbox, "Inbox");
+            ItemInfo report = Ews.Item(wrapper, inbox, "Quarterly report");
+            DataInfo original = wrapper.GetDataItem(report.Description.obj_id);
+            string xml = CreateItemXmlInEnglish(wrapper, report);
+            DataInfo again = Import(wrapper, Ews.Folder(wrapper, inbox, "Projects"), xml);
 
-                Func<DataInfo, IEnumerable<string>> rows = d => View(d, ViewMode.PROPERTIES).Table.Data.Select(r => r[0] + ": " + r[1]);
-                Assert.Equal(rows(original), rows(again));
-                Assert.Equal(View(original, ViewMode.ATTACHMENTS).Files.Select(f => f.Name + f.AType + Convert.ToBase64String(f.Body ?? new byte[0])),
-                    View(again, ViewMode.ATTACHMENTS).Files.Select(f => f.Name + f.AType + Convert.ToBase64String(f.Body ?? new byte[0])));
-                Assert.Equal(View(original, ViewMode.HTMLBODY).StringValue, View(again, ViewMode.HTMLBODY).StringValue);
-                // The XML has no ItemPathFull or ItemClassType; a refused import of it still ends in the wrapper's error.
-                Assert.Throws<EswExportToMailboxRootException>(() => wrapper.CreateItemInFolder(mailbox.Description.obj_id, xml));
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
+            Assert.Equal(Rows(original), Rows(again));
+            Assert.Equal(View(original, ViewMode.ATTACHMENTS).Files.Select(f => f.Name + f.AType + Convert.ToBase64String(f.Body ?? new byte[0])),
+                View(again, ViewMode.ATTACHMENTS).Files.Select(f => f.Name + f.AType + Convert.ToBase64String(f.Body ?? new byte[0])));
+            Assert.Equal(View(original, ViewMode.HTMLBODY).StringValue, View(again, ViewMode.HTMLBODY).StringValue);
+            // The XML has no ItemPathFull or ItemClassType; a refused import of it still ends in the wrapper's error.
+            Assert.Throws<EswExportToMailboxRootException>(() => wrapper.CreateItemInFolder(mailbox.Description.obj_id, xml));
         }
     }
 }

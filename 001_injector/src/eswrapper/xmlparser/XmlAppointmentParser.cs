@@ -207,13 +207,13 @@ namespace injector.eswrapper.xmlparser
             if (tempItem.StartSpecified)
             {
                 XmlNode startNode = rootnode.AppendChild(this.m_XmlDoc.CreateElement("Start"));
-                startNode.InnerText = tempItem.Start.ToString();
+                startNode.InnerText = tempItem.Start.ToString(new CultureInfo("de-DE", false));
             }
 
             if (tempItem.EndSpecified)
             {
                 XmlNode endNode = rootnode.AppendChild(this.m_XmlDoc.CreateElement("End"));
-                endNode.InnerText = tempItem.End.ToString();
+                endNode.InnerText = tempItem.End.ToString(new CultureInfo("de-DE", false));
             }
 
             if (tempItem.IsAllDayEventSpecified)

@@ -233,9 +233,8 @@ namespace injector.eswrapper.xmlparser {
 
             if (tItem.BirthdaySpecified) {
                 XmlNode tRoot_Birthday = tRoot.AppendChild(m_XmlDoc.CreateElement("Birthday"));
-                // Written with the current thread culture, not the German one used when parsing,
-                // so a round trip only works where both cultures read dates the same way.
-                tRoot_Birthday.InnerText = tItem.Birthday.ToString();
+                // Written in German culture, as GetProperties parses it.
+                tRoot_Birthday.InnerText = tItem.Birthday.ToString(new CultureInfo("de-DE", false));
             }
 
             if (tItem.BusinessHomePage != null) {
@@ -400,7 +399,7 @@ namespace injector.eswrapper.xmlparser {
 
             if (tItem.WeddingAnniversarySpecified) {
                 XmlNode tRoot_WeddingAnniversary = tRoot.AppendChild(m_XmlDoc.CreateElement("WeddingAnniversary"));
-                tRoot_WeddingAnniversary.InnerText = tItem.WeddingAnniversary.ToString();
+                tRoot_WeddingAnniversary.InnerText = tItem.WeddingAnniversary.ToString(new CultureInfo("de-DE", false));
             }
 
             return tRoot;

@@ -557,24 +557,23 @@ namespace injector.eswrapper.xmlparser
                 tmpnode.InnerText = item.Culture;
             }
 
-            // Date values are written with the current culture's ToString, while the reader parses
-            // them as German culture.
+            // Date values are written in German culture, as the reader parses them.
             if (item.DateTimeCreated != null)
             {
                 tmpnode = commonnode.AppendChild(m_XmlDoc.CreateElement("DateTimeCreated"));
-                tmpnode.InnerText = item.DateTimeCreated.ToString();
+                tmpnode.InnerText = item.DateTimeCreated.ToString(new CultureInfo("de-DE", false));
             }
 
             if (item.DateTimeReceived != null)
             {
                 tmpnode = commonnode.AppendChild(m_XmlDoc.CreateElement("DateTimeReceived"));
-                tmpnode.InnerText = item.DateTimeReceived.ToString();
+                tmpnode.InnerText = item.DateTimeReceived.ToString(new CultureInfo("de-DE", false));
             }
 
             if (item.DateTimeSent != null)
             {
                 tmpnode = commonnode.AppendChild(m_XmlDoc.CreateElement("DateTimeSent"));
-                tmpnode.InnerText = item.DateTimeSent.ToString();
+                tmpnode.InnerText = item.DateTimeSent.ToString(new CultureInfo("de-DE", false));
             }
 
             if (item.ImportanceSpecified)
@@ -602,7 +601,7 @@ namespace injector.eswrapper.xmlparser
             if (item.ReminderDueBySpecified)
             {
                 tmpnode = commonnode.AppendChild(m_XmlDoc.CreateElement("ReminderDueBy"));
-                tmpnode.InnerText = item.ReminderDueBy.ToString();
+                tmpnode.InnerText = item.ReminderDueBy.ToString(new CultureInfo("de-DE", false));
             }
 
             if (item.SensitivitySpecified)

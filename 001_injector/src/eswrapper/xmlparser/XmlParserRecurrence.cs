@@ -487,9 +487,8 @@ namespace injector.eswrapper.xmlparser
             XmlNode helpNode = null;
 
             helpNode = ranNode.AppendChild(m_XmlDoc.CreateElement("StartDate"));
-            // Dates are written with the current culture's format, while import parses German
-            // format.
-            helpNode.InnerText = range.StartDate.ToString();
+            // Dates are written in German format, as import parses them.
+            helpNode.InnerText = range.StartDate.ToString(new CultureInfo("de-DE", false));
        
             if(range is NumberedRecurrenceRangeType)
             {
@@ -501,7 +500,7 @@ namespace injector.eswrapper.xmlparser
             {
                 EndDateRecurrenceRangeType endByRec = range as EndDateRecurrenceRangeType;
                 helpNode = ranNode.AppendChild(m_XmlDoc.CreateElement("EndDate"));
-                helpNode.InnerText = endByRec.EndDate.ToString();
+                helpNode.InnerText = endByRec.EndDate.ToString(new CultureInfo("de-DE", false));
             }
 
             return ranNode;

@@ -172,14 +172,13 @@ namespace injector.eswrapper.xmlparser
             if (tt.CompleteDateSpecified)
             {
                 node = taskNode.AppendChild(m_XmlDoc.CreateElement("CompleteDate"));
-                // Written with the current culture's default format, while parsing expects German
-                // format; the two only match on a German-culture machine.
-                node.InnerText = tt.CompleteDate.ToString();
+                // Written in German format, as GetProperties parses it.
+                node.InnerText = tt.CompleteDate.ToString(new CultureInfo("de-DE", false));
             }
             if (tt.DueDateSpecified)
             {
                 node = taskNode.AppendChild(m_XmlDoc.CreateElement("DueDate"));
-                node.InnerText = tt.DueDate.ToString();
+                node.InnerText = tt.DueDate.ToString(new CultureInfo("de-DE", false));
             }
             if (tt.IsTeamTaskSpecified)
             {
@@ -203,7 +202,7 @@ namespace injector.eswrapper.xmlparser
             if (tt.StartDateSpecified)
             {
                 node = taskNode.AppendChild(m_XmlDoc.CreateElement("StartDate"));
-                node.InnerText = tt.StartDate.ToString();
+                node.InnerText = tt.StartDate.ToString(new CultureInfo("de-DE", false));
             }
             if (tt.StatusSpecified)
             {
