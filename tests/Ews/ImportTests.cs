@@ -77,6 +77,16 @@ namespace Tests.Ews
             }
         }
 
+        /// <summary>The item's XML, written on an en-US machine, imports into the folder as an item with the same properties and XML.</summary>
+        static string RoundTrip(ESWrapper wrapper, NodeInfo folder, ItemInfo item)
+        {
+            string xml = CreateItemXmlInEnglish(wrapper, item);
+            ItemInfo again = wrapper.CreateItemInFolder(folder.Description.obj_id, xml);
+            Assert.Equal(Rows(wrapper.GetDataItem(item.Description.obj_id)), Rows(wrapper.GetDataItem(again.Description.obj_id)));
+            Assert.Equal(xml, CreateItemXmlInEnglish(wrapper, again));
+            return xml;
+        }
+
         [Fact]
         public void ImportsNoteMeetingReportAndPostWithRecipientsAndAttachments()
         {
@@ -164,7 +174,7 @@ namespace Tests.Ews
                 + "<Range><EndType>EndBy</EndType><StartDate>06.04.2020 00:00:00</StartDate><EndDate>30.04.2020 00:00:00</EndDate></Range></Recurrence>"));
             AssertProperties(wrapper.GetDataItem(item.Description.obj_id), "Type: IPM.Task", "Text: Write report body", "DueDate: " + Time(4, 10, 0),
                 "PercentComplete: 50", "Mileage: 42 km", "Companies: Contoso; ");
-            string xml = wrapper.CreateItemXml(item.Description.obj_id);
+            string xml = RoundTrip(wrapper, Ews.Folder(wrapper, mailbox, "Tasks"), item);
             Assert.Contains("<BillingInformation>Project X</BillingInformation>", xml);
             Assert.Contains("<RecurrenceType>Daily</RecurrenceType>", xml);
             Assert.Contains("<Interval>2</Interval>", xml);

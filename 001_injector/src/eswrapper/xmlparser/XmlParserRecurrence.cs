@@ -478,8 +478,8 @@ namespace injector.eswrapper.xmlparser
         }
 
         /// <summary>
-        /// StartDate is always written; NumberOfOccurrences or EndDate is added only for the
-        /// matching range type, so a no-end range carries just the start.
+        /// StartDate is always written; EndType with NumberOfOccurrences or EndDate is added only for
+        /// the matching range type, so a no-end range carries just the start.
         /// </summary>
         private XmlNode GetRecurrenceRangeXml(RecurrenceRangeBaseType range)
         {
@@ -493,12 +493,16 @@ namespace injector.eswrapper.xmlparser
             if(range is NumberedRecurrenceRangeType)
             {
                 NumberedRecurrenceRangeType numRec = range as NumberedRecurrenceRangeType;
+                helpNode = ranNode.AppendChild(m_XmlDoc.CreateElement("EndType"));
+                helpNode.InnerText = EndType.Occurrences.ToString();
                 helpNode = ranNode.AppendChild(m_XmlDoc.CreateElement("NumberOfOccurrences"));
                 helpNode.InnerText = numRec.NumberOfOccurrences.ToString();
             }
             else if(range is EndDateRecurrenceRangeType)
             {
                 EndDateRecurrenceRangeType endByRec = range as EndDateRecurrenceRangeType;
+                helpNode = ranNode.AppendChild(m_XmlDoc.CreateElement("EndType"));
+                helpNode.InnerText = EndType.EndBy.ToString();
                 helpNode = ranNode.AppendChild(m_XmlDoc.CreateElement("EndDate"));
                 helpNode.InnerText = endByRec.EndDate.ToString(new CultureInfo("de-DE", false));
             }
