@@ -169,12 +169,13 @@ namespace Tests.Ews
             NodeInfo mailbox;
             ESWrapper wrapper = Ews.Connect(out mailbox);
             ItemInfo item = wrapper.CreateItemInFolder(Ews.Folder(wrapper, mailbox, "Tasks").Description.obj_id, Recovery("Task", "IPM.Task", "Write report",
-                "<BillingInformation>Project X</BillingInformation><Companies><Company>Contoso</Company></Companies><DueDate>10.04.2020 00:00:00</DueDate>"
+                "<ActualWork>90</ActualWork><BillingInformation>Project X</BillingInformation><Companies><Company>Contoso</Company></Companies><DueDate>10.04.2020 00:00:00</DueDate>"
                 + "<Mileage>42 km</Mileage><PercentComplete>50</PercentComplete><Recurrence><Pattern><RecurrenceType>Daily</RecurrenceType><Interval>2</Interval></Pattern>"
                 + "<Range><EndType>EndBy</EndType><StartDate>06.04.2020 00:00:00</StartDate><EndDate>30.04.2020 00:00:00</EndDate></Range></Recurrence>"));
             AssertProperties(wrapper.GetDataItem(item.Description.obj_id), "Type: IPM.Task", "Text: Write report body", "DueDate: " + Time(4, 10, 0),
                 "PercentComplete: 50", "Mileage: 42 km", "Companies: Contoso; ");
             string xml = RoundTrip(wrapper, Ews.Folder(wrapper, mailbox, "Tasks"), item);
+            Assert.Contains("<ActualWork>90</ActualWork>", xml);
             Assert.Contains("<BillingInformation>Project X</BillingInformation>", xml);
             Assert.Contains("<RecurrenceType>Daily</RecurrenceType>", xml);
             Assert.Contains("<Interval>2</Interval>", xml);

@@ -52,6 +52,7 @@ namespace injector.eswrapper.xmlparser
                 // Convert.ToInt32 throws on text that is not an integer, and nothing here catches
                 // it.
                 tt.ActualWork = Convert.ToInt32(value);
+                tt.ActualWorkSpecified = true;
             }
 
             tt.BillingInformation = GetNodeValueIfExist("BillingInformation", m_node);
