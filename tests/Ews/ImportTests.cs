@@ -145,15 +145,18 @@ namespace Tests.Ews
             NodeInfo calendar = Ews.Folder(wrapper, mailbox, "Calendar");
             string typed = "<Start>06.04.2020 10:00:00</Start><End>06.04.2020 11:00:00</End><Location>Room 1</Location><LegacyFreeBusyStatus>Busy</LegacyFreeBusyStatus>"
                 + "<Attendees><EmailAddress><Name>Bob Roe</Name><Address>bob@example.com</Address><AttendeeType>Required</AttendeeType></EmailAddress>"
-                + "<EmailAddress><Name>Jane Doe</Name><Address>jdoe@localhost</Address><AttendeeType>Optional</AttendeeType></EmailAddress></Attendees>" + Weekly;
+                + "<EmailAddress><Name>Jane Doe</Name><Address>jdoe@localhost</Address><AttendeeType>Optional</AttendeeType></EmailAddress>"
+                + "<EmailAddress><Name>Room 1</Name><Address>room1@localhost</Address><AttendeeType>Resources</AttendeeType></EmailAddress>"
+                + "<EmailAddress><Name>Jane Doe</Name><Address>jdoe@localhost</Address><AttendeeType>Organizer</AttendeeType></EmailAddress></Attendees>" + Weekly;
             ItemInfo item = wrapper.CreateItemInFolder(calendar.Description.obj_id, Recovery("Appointment", "IPM.Appointment", "Team meeting",
                 typed + "<StartTimeZone>W. Europe Standard Time</StartTimeZone><EndTimeZone>W. Europe Standard Time</EndTimeZone>"));
             AssertProperties(wrapper.GetDataItem(item.Description.obj_id), "Start: " + Time(4, 6, 10), "End: " + Time(4, 6, 11), "Location: Room 1", "BusyStatus: Busy",
                 "TimeZone: (UTC+01:00) Amsterdam, Berlin, Bern, Rome, Stockholm, Vienna", "RequiredAttendees: bob@example.com; ",
-                "MIME To: \"Bob Roe\" <bob@example.com>; ", "MIME Cc: \"Jane Doe\" <jdoe@localhost>; ", "Text: Team meeting body");
-            string xml = wrapper.CreateItemXml(item.Description.obj_id);
+                "MIME To: \"Bob Roe\" <bob@example.com>; ", "MIME Cc: \"Jane Doe\" <jdoe@localhost>; ", "MIME Bcc: \"Room 1\" <room1@localhost>; ", "Text: Team meeting body");
+            string xml = RoundTrip(wrapper, calendar, item);
             Assert.Contains("<RecurrenceType>Weekly</RecurrenceType>", xml);
             Assert.Contains("<NumberOfOccurrences>10</NumberOfOccurrences>", xml);
+            Assert.Contains("<AttendeeType>Organizer</AttendeeType>", xml);
 
             // A time zone the server does not know is replaced with UTC.
             AssertProperties(Import(wrapper, calendar, Recovery("Appointment", "IPM.Appointment", "Meeting on Mars",

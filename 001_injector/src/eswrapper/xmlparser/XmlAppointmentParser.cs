@@ -249,6 +249,18 @@ namespace injector.eswrapper.xmlparser
                 timeZoneName.InnerText = tempItem.MeetingTimeZone.TimeZoneName;
             }
 
+            if (tempItem.StartTimeZone != null)
+            {
+                XmlNode startTimeZone = rootnode.AppendChild(this.m_XmlDoc.CreateElement("StartTimeZone"));
+                startTimeZone.InnerText = tempItem.StartTimeZone.Id;
+            }
+
+            if (tempItem.EndTimeZone != null)
+            {
+                XmlNode endTimeZone = rootnode.AppendChild(this.m_XmlDoc.CreateElement("EndTimeZone"));
+                endTimeZone.InnerText = tempItem.EndTimeZone.Id;
+            }
+
             if (tempItem.MyResponseTypeSpecified)
             {
                 XmlNode myReponseType = rootnode.AppendChild(this.m_XmlDoc.CreateElement("MyResponseType"));
@@ -272,12 +284,34 @@ namespace injector.eswrapper.xmlparser
 
                  }
              }
+            // Optional attendees, resources and the organizer follow, each with the AttendeeType the
+            // reader sorts it by.
+            AppendAttendeesXml(rootnode, tempItem.OptionalAttendees, AttendeeTypeEnum.Optional);
+            AppendAttendeesXml(rootnode, tempItem.Resources, AttendeeTypeEnum.Resources);
+            if (tempItem.Organizer != null)
+                AppendAttendeesXml(rootnode, new AttendeeType[] { new AttendeeType { Mailbox = tempItem.Organizer.Item } }, AttendeeTypeEnum.Organizer);
             if(tempItem.Recurrence != null)
             {
                 rootnode.AppendChild(this.m_recurrenceParser.GetXml(item));
             }
             return rootnode;
 
+        }
+
+        /// <summary>
+        /// Adds the attendees to the Attendees element, creating it if needed, each EmailAddress
+        /// with its AttendeeType.
+        /// </summary>
+        private void AppendAttendeesXml(XmlNode rootnode, AttendeeType[] attendeeList, AttendeeTypeEnum type)
+        {
+            if (attendeeList == null || attendeeList.Length == 0)
+                return;
+            XmlNode attendees = rootnode.SelectSingleNode("Attendees") ?? rootnode.AppendChild(this.m_XmlDoc.CreateElement("Attendees"));
+            foreach (AttendeeType element in attendeeList)
+            {
+                XmlNode emailAddress = attendees.AppendChild(GetEmailAdressXml(element.Mailbox));
+                emailAddress.AppendChild(this.m_XmlDoc.CreateElement("AttendeeType")).InnerText = type.ToString();
+            }
         }
         #endregion 
     
