@@ -157,6 +157,10 @@ namespace Tests.Ews
             Assert.Contains("<RecurrenceType>Weekly</RecurrenceType>", xml);
             Assert.Contains("<NumberOfOccurrences>10</NumberOfOccurrences>", xml);
             Assert.Contains("<AttendeeType>Organizer</AttendeeType>", xml);
+            // A relative yearly recurrence (the second Monday of March) keeps its day.
+            Assert.Contains("<DayOfWeek>Monday</DayOfWeek>", RoundTrip(wrapper, calendar, wrapper.CreateItemInFolder(calendar.Description.obj_id, Recovery("Appointment",
+                "IPM.Appointment", "Yearly meeting", "<Start>09.03.2020 10:00:00</Start><End>09.03.2020 11:00:00</End><Recurrence><Pattern><RecurrenceType>Yearly</RecurrenceType>"
+                + "<DayOfWeek>Monday</DayOfWeek><DayOfWeekIndex>Second</DayOfWeekIndex><Month>March</Month></Pattern><Range><StartDate>09.03.2020 00:00:00</StartDate></Range></Recurrence>"))));
 
             // A time zone the server does not know is replaced with UTC.
             AssertProperties(Import(wrapper, calendar, Recovery("Appointment", "IPM.Appointment", "Meeting on Mars",

@@ -405,11 +405,11 @@ namespace injector.eswrapper.xmlparser
             {
                 RecurrenceType.InnerText = PatternType.Yearly.ToString();
                 RelativeYearlyRecurrencePatternType rYear = pattern as RelativeYearlyRecurrencePatternType;
-                // Relative yearly writes its day text under Days, while relative monthly writes
-                // DayOfWeek; on import both are read from DayOfWeek.
+                // Relative yearly writes its day text under DayOfWeek, like relative monthly, as
+                // import reads both from there.
                 helpNode = patNode.AppendChild(m_XmlDoc.CreateElement("DayOfWeekIndex"));
                 helpNode.InnerText = rYear.DayOfWeekIndex.ToString();
-                helpNode = patNode.AppendChild(m_XmlDoc.CreateElement("Days"));
+                helpNode = patNode.AppendChild(m_XmlDoc.CreateElement("DayOfWeek"));
                 helpNode.InnerText = rYear.DaysOfWeek;
                 helpNode = patNode.AppendChild(m_XmlDoc.CreateElement("Month"));
                 helpNode.InnerText = rYear.Month.ToString();
