@@ -298,38 +298,38 @@ namespace injector.eswrapper.xmlparser
             }
 
             // Each date is re-emitted as "yyyy-MM-ddTHH:mm:ssZ" without time-zone conversion, e.g.
-            // 03.04.2020 10:00:00 becomes 2020-04-03T10:00:00Z.
+            // 03.04.2020 10:00:00 becomes 2020-04-03T10:00:00Z; a UTC time ending in Z stays UTC.
             if (TryToGetNodeValue(ref str, "DateTimeCreated", commonnode))
                 extListRequired.Add(CreateExtendedProperty(0x3007, MapiPropertyTypeType.SystemTime,
-                DateTime.Parse(str, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                DateTime.Parse(str, new CultureInfo("de-DE", false), DateTimeStyles.AdjustToUniversal).ToString("yyyy-MM-ddTHH:mm:ssZ")));
 
             if (TryToGetNodeValue(ref str, "DateTimeSent", commonnode))
                 extListRequired.Add(CreateExtendedProperty(0x0039,
-                MapiPropertyTypeType.SystemTime, DateTime.Parse(str, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                MapiPropertyTypeType.SystemTime, DateTime.Parse(str, new CultureInfo("de-DE", false), DateTimeStyles.AdjustToUniversal).ToString("yyyy-MM-ddTHH:mm:ssZ")));
 
             if (TryToGetNodeValue(ref str, "DateTimeReceived", commonnode))
                 extListRequired.Add(CreateExtendedProperty(0x0E06,
-                    MapiPropertyTypeType.SystemTime, DateTime.Parse(str, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    MapiPropertyTypeType.SystemTime, DateTime.Parse(str, new CultureInfo("de-DE", false), DateTimeStyles.AdjustToUniversal).ToString("yyyy-MM-ddTHH:mm:ssZ")));
 
             if (TryToGetNodeValue(ref str, "DateTimeDelivery", commonnode))
                 extListRequired.Add(CreateExtendedProperty(0x0010,
-                    MapiPropertyTypeType.SystemTime, DateTime.Parse(str, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    MapiPropertyTypeType.SystemTime, DateTime.Parse(str, new CultureInfo("de-DE", false), DateTimeStyles.AdjustToUniversal).ToString("yyyy-MM-ddTHH:mm:ssZ")));
 
             if (TryToGetNodeValue(ref str, "DateTimeReport", commonnode))
                 extListRequired.Add(CreateExtendedProperty(0x0032, MapiPropertyTypeType.SystemTime,
-                    DateTime.Parse(str, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.Parse(str, new CultureInfo("de-DE", false), DateTimeStyles.AdjustToUniversal).ToString("yyyy-MM-ddTHH:mm:ssZ")));
 
             if (TryToGetNodeValue(ref str, "DateTimeProviderSubmit", commonnode))
                 extListRequired.Add(CreateExtendedProperty(0x0048, MapiPropertyTypeType.SystemTime,
-                    DateTime.Parse(str, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.Parse(str, new CultureInfo("de-DE", false), DateTimeStyles.AdjustToUniversal).ToString("yyyy-MM-ddTHH:mm:ssZ")));
 
             if (TryToGetNodeValue(ref str, "DateTimeOriginalSubmit", commonnode))
                 extListRequired.Add(CreateExtendedProperty(0x004E,
-                    MapiPropertyTypeType.SystemTime, DateTime.Parse(str, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    MapiPropertyTypeType.SystemTime, DateTime.Parse(str, new CultureInfo("de-DE", false), DateTimeStyles.AdjustToUniversal).ToString("yyyy-MM-ddTHH:mm:ssZ")));
 
             if (TryToGetNodeValue(ref str, "DateTimeOriginalDelivery", commonnode))
                 extListRequired.Add(CreateExtendedProperty(0x0055,
-                    MapiPropertyTypeType.SystemTime, DateTime.Parse(str, new CultureInfo("de-DE", false)).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    MapiPropertyTypeType.SystemTime, DateTime.Parse(str, new CultureInfo("de-DE", false), DateTimeStyles.AdjustToUniversal).ToString("yyyy-MM-ddTHH:mm:ssZ")));
 
             if (TryToGetNodeValue(ref str, "IconIdx", commonnode))
                 extListRequired.Add(CreateExtendedProperty(0x1080, MapiPropertyTypeType.Integer, str.ToString()));           
