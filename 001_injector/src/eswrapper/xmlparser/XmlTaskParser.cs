@@ -72,9 +72,6 @@ namespace injector.eswrapper.xmlparser
                 {
                     tt.Companies[i] = companies[i].InnerText;
                 }
-                // This flag is set whenever the company list exists, not from any reminder field
-                // in the XML.
-                tt.ReminderDueBySpecified = true;
             }
 
             XmlNode xn = m_node.SelectSingleNode("CompleteDate");
