@@ -122,12 +122,11 @@ namespace injector.eswrapper.xmlparser
             if(strItemClass.Contains("Meeting.Resp") && verES <= ExchangeVersionType.Exchange2010_SP1)
             {                
                 List<ExtendedPropertyType> extlist = new List<ExtendedPropertyType>();
-                // The timestamps use local time with a literal "Z", so they are labelled UTC
-                // without conversion.
+                // The timestamps are UTC, written with a literal "Z".
                 extlist.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x820D, MapiPropertyTypeType.SystemTime,
-                    DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ")));
                 extlist.Add(CreateExtendedProperty("00062002-0000-0000-C000-000000000046", 0x820E, MapiPropertyTypeType.SystemTime,
-                    DateTime.Now.AddHours(1).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+                    DateTime.UtcNow.AddHours(1).ToString("yyyy-MM-ddTHH:mm:ssZ")));
 
                 AddExtendedPropsToItem(ref item, extlist);
             }
@@ -529,11 +528,11 @@ namespace injector.eswrapper.xmlparser
                 {
                     XmlNode rtfbody = bodynode.AppendChild(m_XmlDoc.CreateElement("RtfBody"));
 
-                    // The stored RTF is LZFU-compressed; it is decompressed and exported as base64
-                    // inside CDATA.
+                    // The stored RTF is LZFU-compressed; it is decompressed and exported, without
+                    // its trailing null bytes, as base64 inside CDATA.
                     byte[] compressedRTFBody = Convert.FromBase64String((string)extprop.Item);
-                    string rtfBodyToExport = Convert.ToBase64String(injector.eswrapper.LZFU.LZFu.decode(compressedRTFBody));
-                    string rtfBody = rtfBodyToExport.Trim(new Char[] { '\0' });
+                    byte[] rtfBodyToExport = injector.eswrapper.LZFU.LZFu.decode(compressedRTFBody);
+                    string rtfBody = Convert.ToBase64String(rtfBodyToExport, 0, Array.FindLastIndex(rtfBodyToExport, b => b != 0) + 1);
 
                     XmlCDataSection cdata = m_XmlDoc.CreateCDataSection(rtfBody);
                     rtfbody.AppendChild(cdata);
@@ -558,19 +557,19 @@ namespace injector.eswrapper.xmlparser
             }
 
             // Date values are written in German culture, as the reader parses them.
-            if (item.DateTimeCreated != null)
+            if (item.DateTimeCreatedSpecified)
             {
                 tmpnode = commonnode.AppendChild(m_XmlDoc.CreateElement("DateTimeCreated"));
                 tmpnode.InnerText = item.DateTimeCreated.ToString(new CultureInfo("de-DE", false));
             }
 
-            if (item.DateTimeReceived != null)
+            if (item.DateTimeReceivedSpecified)
             {
                 tmpnode = commonnode.AppendChild(m_XmlDoc.CreateElement("DateTimeReceived"));
                 tmpnode.InnerText = item.DateTimeReceived.ToString(new CultureInfo("de-DE", false));
             }
 
-            if (item.DateTimeSent != null)
+            if (item.DateTimeSentSpecified)
             {
                 tmpnode = commonnode.AppendChild(m_XmlDoc.CreateElement("DateTimeSent"));
                 tmpnode.InnerText = item.DateTimeSent.ToString(new CultureInfo("de-DE", false));
