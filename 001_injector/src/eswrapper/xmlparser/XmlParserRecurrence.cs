@@ -104,8 +104,9 @@ namespace injector.eswrapper.xmlparser
                 endDate = DateTime.Parse(nodeEnd.InnerText, new CultureInfo("de-DE", false));
 
             // An end date equal to the start date, including both elements being absent so both
-            // fall back to the same clock reading, forces a numbered range whatever EndType said.
-            if(endDate == startDate)
+            // fall back to the same clock reading, forces a numbered range whatever EndType said,
+            // when the XML gives a number of occurrences.
+            if(endDate == startDate && numberOfOccurrences > 0)
                 type = EndType.Occurrences;
 
             switch(type)
