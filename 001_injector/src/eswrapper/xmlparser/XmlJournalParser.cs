@@ -55,8 +55,8 @@ namespace injector.eswrapper.xmlparser
             {
                 // Parsed as German culture, so day-first input such as "03.04.2020 10:00" means 3
                 // April.
-                startTime = DateTime.Parse(strvalue, new System.Globalization.CultureInfo("de-DE", false));
-                // Written with a literal Z, but no time-zone conversion is done.
+                startTime = DateTime.Parse(strvalue, new System.Globalization.CultureInfo("de-DE", false), System.Globalization.DateTimeStyles.AdjustToUniversal);
+                // Written with a literal Z; a UTC time ending in Z, as GetXml writes it, stays UTC.
                 tmpEP.Add(this.CreateExtendedProperty("0006200A-0000-0000-C000-000000000046", 34566, injector.eswrapper.ExchangeWebServices.MapiPropertyTypeType.SystemTime, startTime.ToString("yyyy-MM-ddTHH:mm:ssZ")));
             }
             if (this.TryToGetNodeValue(ref strvalue, "Duration", this.m_node))
