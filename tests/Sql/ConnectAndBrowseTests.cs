@@ -50,6 +50,12 @@ namespace Tests.Sql
             ConnectionNodes all = new SQLWrapper().Connect("localhost", User, Password, false);
             Assert.Contains("Archive", all.RootNodes.Select(n => n.Name));
             Assert.Contains("Shop", all.RootNodes.Select(n => n.Name));
+
+            // A second server (the stand-in again, at its IPv6 address) has database ids the first has too.
+            SQLWrapper two = new SQLWrapper();
+            two.Connect("127.0.0.1", User, Password, false, "Shop");
+            NodeInfo second = two.Connect("::1", User, Password, false, "Shop").RootNodes[0];
+            Assert.Equal("<H1>Shop</H1>Server name: ::1<br>Server version: SQL110", two.GetDataNode(Sql.Id(second)).Views[0].StringValue);
         }
 
         [Fact]

@@ -161,7 +161,9 @@ namespace injector.sqlwrapper
                 var node = new NodeInfo { ObjectSource = ObjectSourcesTypes.SQL_SERVER_DATA_SOURCE };
                 var rootNodes = new List<NodeInfo>();
 
-                var objIdServer = new ObjId { Id = objUiServerId, Parent = parentId, RootId = parentId.Id };
+                // The server's own UI id is the RootId its databases are matched on, so databases of
+                // two servers with the same database_id get UI ids of their own.
+                var objIdServer = new ObjId { Id = objUiServerId, Parent = parentId, RootId = objUiServerId };
                 server.Id = objIdServer;
 
                 // A handler is added on every Connect call, including a reused server's, so the UI
