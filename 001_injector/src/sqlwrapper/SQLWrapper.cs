@@ -488,13 +488,12 @@ namespace injector.sqlwrapper
                 // replaces the name and also drops the collation.
                 if (dataTypeName == row["DataTypeName"].ToString())
                 {
-                    // Every type starting with 'n' (nvarchar, nchar, ntext, numeric) and the
-                    // (var)char and (var)binary types get a length; int.MaxValue means max.
-                    if (((string)row["DataTypeName"])[0] == 'n' || ((string)row["DataTypeName"]).EndsWith("char") || ((string)row["DataTypeName"]).EndsWith("binary"))
+                    // The (n)(var)char and (var)binary types get a length; int.MaxValue means max.
+                    if (((string)row["DataTypeName"]).EndsWith("char") || ((string)row["DataTypeName"]).EndsWith("binary"))
                         sqlClrOptions = string.Format("({0})", (int)row["ColumnSize"] == int.MaxValue ? "max" : row["ColumnSize"]);
                     if ((string)row["DataTypeName"] == "time")
                         sqlClrOptions = string.Format("({0})", row["NumericScale"]);
-                    if ((string)row["DataTypeName"] == "decimal")
+                    if ((string)row["DataTypeName"] == "decimal" || (string)row["DataTypeName"] == "numeric")
                         sqlClrOptions = string.Format("({0},{1})", row["NumericPrecision"], row["NumericScale"]);
                 } else
                     collationStr = "";
