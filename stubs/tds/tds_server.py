@@ -151,6 +151,7 @@ class Col:
     def __init__(self, name, typ='nvarchar', length=128, prec=0, scale=0, null=True):
         self.name, self.typ, self.length, self.prec, self.scale, self.null = name, typ, length, prec, scale, null
         self.id, self.ident, self.computed, self.collation, self.utype, self.default = 0, None, None, None, None, None
+        self.rowversion = False
 
     def text(self):
         return self.typ in ('char', 'varchar', 'nchar', 'nvarchar')
@@ -413,8 +414,9 @@ def parse_type(db, spec):
     t = {'sysname': 'nvarchar', 'rowversion': 'binary', 'timestamp': 'binary'}.get(t, t)
     if len(p) == 1 and (t in FIX or t in VAR or t in DT or t in ('decimal', 'numeric')):
         c = Col('', t, 0, PREC.get(t, 0))
+        c.rowversion = p[-1].lower() in ('rowversion', 'timestamp')
         if t in VAR:
-            c.length = -1 if a and a.lower() == 'max' else int(a) if a else 128 if p[-1].lower() == 'sysname' else 1
+            c.length = -1 if a and a.lower() == 'max' else int(a) if a else 128 if p[-1].lower() == 'sysname' else 8 if c.rowversion else 1
         elif t in ('decimal', 'numeric'):
             c.prec, c.scale = int(a or 18), int(b or 0)
         elif t in ('time', 'datetime2', 'datetimeoffset'):
@@ -530,9 +532,10 @@ class Out:
     def result(self, cols, rows, fmtonly=False):
         self.b += b'\x81' + struct.pack('<H', len(cols))
         for c in cols:
-            # updatability 2 (unknown) for plain columns: SqlClient masks the flags with 0x0b
-            f = (1 if c.null else 0) | (0x10 if c.ident else 0x20 if c.computed else 8)
-            self.b += struct.pack('<IH', 0, f) + type_info(c) + self.bvar(c.name)
+            # updatability 2 (unknown) for plain columns: SqlClient masks the flags with 0x0b; a
+            # rowversion column is read-only and has the user type 80 (timestamp)
+            f = (1 if c.null else 0) | (0x10 if c.ident else 0x20 if c.computed else 0 if c.rowversion else 8)
+            self.b += struct.pack('<IH', 80 if c.rowversion else 0, f) + type_info(c) + self.bvar(c.name)
         if fmtonly:
             rows = []
         for r in rows:
@@ -884,8 +887,8 @@ def add_column(db, t, item):
         c.computed = m.group(2).strip()
     else:
         base, ut = parse_type(db, m.group(3))
-        c = Col(name, base.typ, base.length, base.prec, base.scale, base.null if ut else True)
-        c.utype, rest = ut, m.group(5) or ''
+        c = Col(name, base.typ, base.length, base.prec, base.scale, base.null if ut else not base.rowversion)
+        c.utype, c.rowversion, rest = ut, base.rowversion, m.group(5) or ''
         im = P(r"IDENTITY(?: ~\( ~([-+]?\d+) ~, ~([-+]?\d+) ~\))?").search(rest)
         if im:
             c.ident, c.null = [int(im.group(1) or 1), int(im.group(2) or 1)], False
@@ -1041,6 +1044,8 @@ def insert(sess, db, t, names, tuples):
                 row[c.id - 1] = c.ident[0] if last is None else last + c.ident[1]
             elif c.default:
                 row[c.id - 1] = conv(c, lit(c.default.definition))
+            elif c.rowversion:
+                row[c.id - 1] = os.urandom(8)
             if c.null is False and row[c.id - 1] is None:
                 raise SqlErr(515, "Cannot insert the value NULL into column '%s', table '%s.%s.%s'; column does not allow nulls. INSERT fails."
                              % (c.name, db.name, db.schema_name(t.sch), t.name))
