@@ -121,6 +121,15 @@ namespace Tests.Sql
                 + "\tCONSTRAINT [DF_Customers_Balance] DEFAULT (((0))) FOR [Balance],\r\n"
                 + "\tCONSTRAINT [CK_Customers_Balance] CHECK (([Balance] >= 0))\r\n\r\nGO\r\n\r\n", table.StringValue);
 
+            // Tables the seed lacks, in a database of their own.
+            SQLServerManager manager = new SQLServerManager("localhost", User, Password, false);
+            manager.CreateDb("Scripted");
+            manager.ExecuteSQLScript("", "Scripted", "CREATE TABLE [dbo].[Parts] ([Id] [int] NOT NULL, [Version] [rowversion], [Double] AS ([Id] * 2))");
+            NodeInfo scripted;
+            SQLWrapper other = Sql.Connect("Scripted", out scripted);
+            Assert.Equal("CREATE TABLE [dbo].[Parts] \r\n(\r\n\t\t[Id] [int]   NOT NULL,\r\n\t\t[Version] [timestamp]   NOT NULL,\r\n\t\t[Double] AS ([Id] * 2)\r\n)\r\nGO\r\n\r\n",
+                other.GetDataNode(Sql.Id(Sql.Child(other, Sql.Child(other, scripted, "Tables"), "dbo.Parts"))).Views[0].StringValue);
+
             NodeInfo programmability = Sql.Child(wrapper, shop, "Programmability");
             Assert.Equal("CREATE VIEW [dbo].[RichCustomers] AS SELECT [Id], [Name] FROM [dbo].[Customers] WHERE [Balance] > 5",
                 wrapper.GetDataNode(Sql.Id(Sql.Child(wrapper, Sql.Child(wrapper, shop, "Views"), "dbo.RichCustomers"))).Views[0].StringValue);

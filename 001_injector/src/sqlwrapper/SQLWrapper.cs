@@ -468,13 +468,16 @@ namespace injector.sqlwrapper
                         collationStr = string.Format("COLLATE {0}", collation.Definition);
                 }
 
-                // Read-only, non-identity columns are scripted as computed columns; Find returns
-                // null when no definition matches, and computed.Definition then throws.
+                // Read-only, non-identity columns with a computed definition are scripted as
+                // computed columns; other read-only ones (rowversion) are scripted as columns below.
                 if ((bool)row["IsReadOnly"] && !(bool)row["IsAutoIncrement"]  && computedColumns.Count > 0)
                 {
                     var computed = computedColumns.Find(cc => cc.ColumnName == (String)row["ColumnName"]);
-                    tableFields += string.Format("\t\t[{0}] AS {1},\r\n", row["ColumnName"], computed.Definition);
-                    continue;
+                    if (computed != null)
+                    {
+                        tableFields += string.Format("\t\t[{0}] AS {1},\r\n", row["ColumnName"], computed.Definition);
+                        continue;
+                    }
                 }
 
                 if ((string)row["DataTypeName"] == "uniqueidentifier")
