@@ -721,8 +721,8 @@ def q_utype(sess, m):
         return [S('name')], []
     b = t.base
     prec = b.length if b.typ in VAR else b.prec
-    cols = [S('name'), S('schemaname'), S('typename'), Col('prec', 'smallint'), B('allownulls')]
-    return cols, [(t.name, 'dbo', b.typ, prec, b.null)]
+    cols = [S('name'), S('schemaname'), S('typename'), Col('prec', 'smallint'), Col('scale', 'tinyint'), B('allownulls')]
+    return cols, [(t.name, 'dbo', b.typ, prec, b.scale, b.null)]
 
 
 def q_fk(sess, m):

@@ -665,13 +665,20 @@ namespace injector.sqlwrapper
                 switch (type)
                 {
                     case ObjectTypes.TYPE_USERTYPE:
-                        // prec above 1 is written as a length, for example varchar with prec 50
-                        // becomes "varchar(50)".
-                        reader = ActiveConnection.ExecuteReader(String.Format(@"USE [{0}] SELECT name, SCHEMA_NAME() as schemaname, (SELECT name FROM sys.systypes s2 where s2.xtype = s2.xusertype and s2.xtype = s1.xtype) AS typename, prec, allownulls FROM sys.systypes s1 WHERE s1.xusertype = '{1}'", EscapeIdentifier(dbName), itemID), CommandBehavior.Default);
+                        // The (n)(var)char and (var)binary base types take prec as their length
+                        // (-1 means max), for example varchar with prec 50 becomes "varchar(50)";
+                        // decimal and numeric take prec and scale; other base types take none.
+                        reader = ActiveConnection.ExecuteReader(String.Format(@"USE [{0}] SELECT name, SCHEMA_NAME() as schemaname, (SELECT name FROM sys.systypes s2 where s2.xtype = s2.xusertype and s2.xtype = s1.xtype) AS typename, prec, scale, allownulls FROM sys.systypes s1 WHERE s1.xusertype = '{1}'", EscapeIdentifier(dbName), itemID), CommandBehavior.Default);
                         if (reader.Read())
                         {
+                            string baseType = reader["typename"].ToString();
+                            string typeOptions = "";
+                            if (baseType.EndsWith("char") || baseType.EndsWith("binary"))
+                                typeOptions = String.Format("({0})", Convert.ToInt32(reader["prec"]) == -1 ? "max" : reader["prec"]);
+                            if (baseType == "decimal" || baseType == "numeric")
+                                typeOptions = String.Format("({0},{1})", reader["prec"], reader["scale"]);
                             retVal = String.Format(@"CREATE TYPE [{0}].[{1}] 
-	 FROM {2}{3} {4}", EscapeIdentifier(reader["schemaname"].ToString()), EscapeIdentifier(reader["name"].ToString()), reader["typename"], Convert.ToInt32(reader["prec"]) > 1 ? String.Format("({0})", reader["prec"]) : "", (bool)reader["allownulls"] ? "NULL" : "NOT NULL");
+	 FROM {2}{3} {4}", EscapeIdentifier(reader["schemaname"].ToString()), EscapeIdentifier(reader["name"].ToString()), reader["typename"], typeOptions, (bool)reader["allownulls"] ? "NULL" : "NOT NULL");
                         }
                         reader.Close();
                         break;
