@@ -87,6 +87,7 @@ namespace Tests.Sql
             string columns = "CREATE TABLE [dbo].[Customers] (\n[Id] [int] NOT NULL,\n[Name] [nvarchar](50) NOT NULL)";
             Assert.True(wrapper.TableIsEquals(db, "old.Customers2", columns));
             Assert.False(wrapper.TableIsEquals(db, "old.Customers2", columns.Replace("[Name]", "[Fax]")));
+            Assert.False(wrapper.TableIsEquals(db, "old.Customers2", columns.Replace("[Name]", "[Fax]").Replace("\n", "\r\n")));
 
             string folder = Path.Combine(Path.GetTempPath(), "sqlbundle");
             Directory.CreateDirectory(folder);

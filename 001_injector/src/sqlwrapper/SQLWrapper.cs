@@ -1347,9 +1347,9 @@ namespace injector.sqlwrapper
                 {
                     var tableInfo = new TableInfo(new ObjectName(p.Groups[1].Value, p.Groups[2].Value));
 
-                    // Columns are split on ",\n" only, so a column list joined with ",\r\n" is a
-                    // single piece and only its first bracketed name/type pair is kept.
-                    var sqlColumns = strScript.Split(new[] { ",\n" }, StringSplitOptions.None);
+                    // Columns are split on a comma at the end of a line, with CRLF (as this class
+                    // writes them) or LF line ends.
+                    var sqlColumns = strScript.Split(new[] { ",\r\n", ",\n" }, StringSplitOptions.None);
                     foreach (var str in sqlColumns)
                     {
                         // Only columns written as [name] [type] are picked up; computed columns
