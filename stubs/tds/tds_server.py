@@ -733,7 +733,7 @@ def q_fk(sess, m):
     cols = [S('foreign_key_name'), S('schemaname'), S('table_name'), S('constraint_column_name'), S('referenced_object'),
             S('referenced_object_schema'), S('referenced_column_name'), B('is_disabled'),
             S('delete_referential_action_desc'), S('update_referential_action_desc')]
-    return cols, [(o.name, db.schema_name(o.sch), t.name, a, r.name, db.schema_name(r.sch), b, False, 'NO_ACTION', 'NO_ACTION')
+    return cols, [(o.name, db.schema_name(o.sch), t.name, a, r.name, db.schema_name(r.sch), b, False, o.fk[3], o.fk[4])
                   for a, b in zip(o.fk[1], o.fk[2])]
 
 
@@ -945,7 +945,9 @@ def add_constraint(db, t, item):
         add_index(t, name, cols, clustered, True, kind == 'PK', kind == 'UQ')
     elif kind == 'F':
         ref = resolve(db, m.group(8), ('U',))[1]
-        fk = (ref.id, col_list(t, m.group(7)), col_list(ref, m.group(9)))
+        acts = dict((k.upper(), re.sub(r'\s+', '_', v.upper())) for k, v in
+                    re.findall(r'ON\s+(DELETE|UPDATE)\s+(NO\s+ACTION|CASCADE|SET\s+NULL|SET\s+DEFAULT)', m.group(12), re.I))
+        fk = (ref.id, col_list(t, m.group(7)), col_list(ref, m.group(9)), acts.get('DELETE', 'NO_ACTION'), acts.get('UPDATE', 'NO_ACTION'))
     elif kind == 'D':
         column = t.col(parts(m.group(11))[-1])
         if column.default:

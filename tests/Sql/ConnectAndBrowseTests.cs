@@ -124,15 +124,20 @@ namespace Tests.Sql
             // Tables and types the seed lacks, in a database of their own.
             SQLServerManager manager = new SQLServerManager("localhost", User, Password, false);
             manager.CreateDb("Scripted");
-            manager.ExecuteSQLScript("", "Scripted", "CREATE TABLE [dbo].[Parts] ([Id] [int] NOT NULL, [Version] [rowversion], [Double] AS ([Id] * 2))\r\nGO\r\n"
+            manager.ExecuteSQLScript("", "Scripted", "CREATE TABLE [dbo].[Makers] ([Id] [int] NOT NULL PRIMARY KEY)\r\nGO\r\n"
+                + "CREATE TABLE [dbo].[Parts] ([Id] [int] NOT NULL, [MakerId] [int] NULL, [Version] [rowversion], [Double] AS ([Id] * 2),"
+                + " CONSTRAINT [FK_Parts_Makers] FOREIGN KEY ([MakerId]) REFERENCES [dbo].[Makers] ([Id]) ON DELETE CASCADE)\r\nGO\r\n"
                 + "CREATE TYPE [dbo].[Qty] FROM int NOT NULL\r\nGO\r\nCREATE TYPE [dbo].[Price] FROM decimal(10, 2) NULL\r\nGO\r\n");
             NodeInfo scripted;
             SQLWrapper other = Sql.Connect("Scripted", out scripted);
-            Assert.Equal("CREATE TABLE [dbo].[Parts] \r\n(\r\n\t\t[Id] [int]   NOT NULL,\r\n\t\t[Version] [timestamp]   NOT NULL,\r\n\t\t[Double] AS ([Id] * 2)\r\n)\r\nGO\r\n\r\n",
+            Assert.Equal("CREATE TABLE [dbo].[Parts] \r\n(\r\n\t\t[Id] [int]   NOT NULL,\r\n\t\t[MakerId] [int]   NULL,\r\n\t\t[Version] [timestamp]   NOT NULL,\r\n\t\t[Double] AS ([Id] * 2)\r\n)\r\nGO\r\n\r\n",
                 other.GetDataNode(Sql.Id(Sql.Child(other, Sql.Child(other, scripted, "Tables"), "dbo.Parts"))).Views[0].StringValue);
             NodeInfo types = Sql.Child(other, Sql.Child(other, scripted, "Programmability"), "UserTypes");
             Assert.Equal("CREATE TYPE [dbo].[Qty] \n\t FROM int NOT NULL", other.GetDataNode(Sql.Id(Sql.Child(other, types, "dbo.Qty"))).Views[0].StringValue);
             Assert.Equal("CREATE TYPE [dbo].[Price] \n\t FROM decimal(10,2) NULL", other.GetDataNode(Sql.Id(Sql.Child(other, types, "dbo.Price"))).Views[0].StringValue);
+            // No folder of the tree lists foreign keys: the server manager scripts them.
+            ServerInfo key = manager.GetItemsList((int)FolderTypes.ForeignKeys, "Scripted", null).Single();
+            Assert.EndsWith("\n\t) ON DELETE CASCADE ON UPDATE NO ACTION", manager.GetItemScript("Scripted", key.Id, ObjectTypes.TYPE_FOREIGNKEY));
 
             NodeInfo programmability = Sql.Child(wrapper, shop, "Programmability");
             Assert.Equal("CREATE VIEW [dbo].[RichCustomers] AS SELECT [Id], [Name] FROM [dbo].[Customers] WHERE [Balance] > 5",

@@ -705,6 +705,8 @@ namespace injector.sqlwrapper
                         string referenced_column_name = "";
                         string referenced_table_name = "";
                         string referenced_table_schema = "";
+                        string referentialActions = "";
+                        bool isDisabled = false;
                         // A multi-column key returns one row per column pair. Column lists
                         // accumulate in order, while the names repeat on each row.
                         while (reader.Read())
@@ -716,6 +718,9 @@ namespace injector.sqlwrapper
                             referenced_column_name += String.Format("\r\n\t\t[{0}],", EscapeIdentifier(reader["referenced_column_name"].ToString()));
                             referenced_table_name = EscapeIdentifier(reader["referenced_object"].ToString());
                             referenced_table_schema = EscapeIdentifier(reader["referenced_object_schema"].ToString());
+                            // NO_ACTION, CASCADE, SET_NULL or SET_DEFAULT, written with a space.
+                            referentialActions = String.Format(" ON DELETE {0} ON UPDATE {1}", reader["delete_referential_action_desc"].ToString().Replace('_', ' '), reader["update_referential_action_desc"].ToString().Replace('_', ' '));
+                            isDisabled = (bool)reader["is_disabled"];
                         }
                         // Removes the comma left after the last column in each list.
                         constraint_column_name = constraint_column_name.TrimEnd(new char[] { ',' });
@@ -726,7 +731,10 @@ namespace injector.sqlwrapper
 	({3}
 	) REFERENCES [{4}].[{5}]
 	({6}
-	)", schemaName, tableName, keyName, constraint_column_name, referenced_table_schema, referenced_table_name, referenced_column_name);
+	){7}", schemaName, tableName, keyName, constraint_column_name, referenced_table_schema, referenced_table_name, referenced_column_name, referentialActions);
+                        // A disabled key is added, then disabled.
+                        if (isDisabled)
+                            retVal += String.Format("\r\nALTER TABLE [{0}].[{1}] NOCHECK CONSTRAINT [{2}]", schemaName, tableName, keyName);
                         break;
                     default:
                         // OBJECT_DEFINITION covers modules such as views, procedures, functions,
