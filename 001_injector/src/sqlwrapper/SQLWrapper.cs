@@ -1178,7 +1178,7 @@ namespace injector.sqlwrapper
                                 // A money column is cast to decimal without a null check; a NULL
                                 // value has already set Text to "NULL" above, so this branch is
                                 // not reached for it.
-                                if (table.Columns[i].Type.Contains("money") || row.Fields[i].Value is decimal)
+                                if ((table.Columns[i].Type != null && table.Columns[i].Type.Contains("money")) || row.Fields[i].Value is decimal)
                                     field.Text = ((decimal)(row.Fields[i].Value)).ToString("0.####");
                             }
                             
