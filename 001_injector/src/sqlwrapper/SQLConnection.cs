@@ -89,6 +89,9 @@ namespace injector.sqlwrapper
                 {
                     try
                     {
+                        // The connection being replaced is closed, so it is not left open.
+                        if (ActiveConnection != null)
+                            ActiveConnection.Close();
                         ActiveConnection = new SqlConnection(connectionString);
                         ActiveConnection.Open();
 
@@ -340,6 +343,7 @@ namespace injector.sqlwrapper
                         }
                     }
                 }
+                finally
                 {
                     /*
                     *Close the connection
