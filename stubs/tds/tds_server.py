@@ -722,7 +722,7 @@ def q_utype(sess, m):
     b = t.base
     prec = b.length if b.typ in VAR else b.prec
     cols = [S('name'), S('schemaname'), S('typename'), Col('prec', 'smallint'), Col('scale', 'tinyint'), B('allownulls')]
-    return cols, [(t.name, 'dbo', b.typ, prec, b.scale, b.null)]
+    return cols, [(t.name, sess.db.schema_name(t.sch), b.typ, prec, b.scale, b.null)]
 
 
 def q_fk(sess, m):
@@ -744,7 +744,7 @@ def q_def(sess, m):
 
 def q_idx(sess, m):
     t = obj_by_id(sess, m.group(1))
-    rows = [(x['id'], x['name'], c, x['type'], x['unique'], x['pk'], x['uq']) for x in (t.idx if t else []) for c in x['cols']]
+    rows = [(x['id'], x['name'], c, x['type'], x['unique'], x['pk'], x['uq']) for x in sorted(t.idx if t else [], key=lambda x: x['id']) for c in x['cols']]
     return [I('index_id'), S('indexName'), S('columnName'), S('type_desc'), B('is_unique'), B('is_primary_key'), B('is_unique_constraint')], rows
 
 
@@ -793,10 +793,10 @@ SELECTS = [(P(p), f) for p, f in [
     (r"select (?:top (\d+) )?\* from {N}", q_star),
     (r"SELECT IDENT_SEED\({L}\) AS Seed, ~IDENT_INCR\({L}\) AS IncrementStep", q_ident),
     (r"Select \* from ~\(SELECT i\.name as ObjectName.*\) z WHERE z\.SchemaName = {L} and LOWER\(z\.ObjectName\) = {L}", q_exists),
-    (r"SELECT name, ~SCHEMA_NAME\(\) as schemaname, .* FROM sys\.systypes s1 WHERE s1\.xusertype = '(\d+)'", q_utype),
+    (r"SELECT name, ~SCHEMA_NAME\(uid\) as schemaname, .* FROM sys\.systypes s1 WHERE s1\.xusertype = '(\d+)'", q_utype),
     (r"SELECT f\.name AS foreign_key_name .* WHERE f\.object_id ~= ~(\d+)", q_fk),
     (r"SELECT OBJECT_DEFINITION\('?(\d+)'?\)", q_def),
-    (r"select ic\.index_id, ~i\.name as indexName, .* where ic\.object_id = (\d+)", q_idx),
+    (r"select ic\.index_id, ~i\.name as indexName, .* where ic\.object_id = (\d+) order by ic\.index_id, ~ic\.is_included_column, ~ic\.key_ordinal", q_idx),
     (r"SELECT (dc|cc)\.parent_object_id, .* WHERE \w+\.parent_object_id = (\d+)", q_cons),
     (r"select ctu\.object_id, .* WHERE ctu\.object_id ~= ~(\d+)", q_ctu),
     (r"SELECT column_id, ~name, ~definition FROM sys\.computed_columns WHERE object_id = (\d+)", q_comp),

@@ -195,9 +195,10 @@ namespace injector.sqlwrapper
             }
             // The filter is appended after the WHERE clause, so every query in the switch must end
             // with a WHERE condition. Values come from the Quoted properties of ObjectName and are
-            // placed inside N'...' literals.
+            // placed inside N'...' literals; their braces are doubled, as the text is formatted
+            // again below.
             if (itemName != null && !string.IsNullOrEmpty(itemName.Name))
-                selectStr += string.Format(" and s.name = N'{0}' and i.name = N'{1}'", itemName.QuotedSchema, itemName.QuotedName);
+                selectStr += string.Format(" and s.name = N'{0}' and i.name = N'{1}'", itemName.QuotedSchema, itemName.QuotedName).Replace("{", "{{").Replace("}", "}}");
             if (!String.IsNullOrEmpty(selectStr))
             {
                 SqlDataReader reader = ActiveConnection.ExecuteReader(String.Format(selectStr, EscapeIdentifier(dbName)), CommandBehavior.Default);
@@ -247,7 +248,9 @@ namespace injector.sqlwrapper
                     formatStr = "USE [{0}] SELECT count(*) FROM sys.objects WHERE type ='R'";
                     break;
             }
-            cnt = (Int32)ActiveConnection.ExecuteScalar(String.Format(formatStr, EscapeIdentifier(dbName)));
+            // A folder the switch does not count (Programmability) counts 0.
+            if (!String.IsNullOrEmpty(formatStr))
+                cnt = (Int32)ActiveConnection.ExecuteScalar(String.Format(formatStr, EscapeIdentifier(dbName)));
             return cnt;
         }
 
@@ -604,8 +607,7 @@ namespace injector.sqlwrapper
             try
             {
                 // The schema must match exactly, while the object name is compared in lower case.
-                // User types are included through the UNION, and any query failure reads as "does
-                // not exist".
+                // User types are included through the UNION; a query failure reaches the caller.
                 object tableExists = ActiveConnection.ExecuteScalar(String.Format("USE [{0}] Select * from (SELECT i.name as ObjectName,s.name as SchemaName FROM sys.all_objects i left join sys.schemas s on i.schema_id = s.schema_id UNION SELECT t.name as ObjectName,s1.name as SchemaName FROM  sys.types t left join sys.schemas s1 on t.schema_id = s1.schema_id) z  WHERE z.SchemaName = N'{1}' and LOWER(z.ObjectName) = N'{2}'", EscapeIdentifier(dbName), tableName.Schema == null ? null : tableName.Schema.Replace("'", "''"), tableName.QuotedName.ToLower()));
                 if (tableExists != null)
                     return true;
@@ -613,7 +615,7 @@ namespace injector.sqlwrapper
             }
             catch (Exception)
             {
-                return false;
+                throw;
             }
         }
         public void ExecuteSQLScript(string filePath, string dbName = "", string sql = "", FolderTypes folder = FolderTypes.Programmability, string fullItemName = "")
@@ -627,10 +629,10 @@ namespace injector.sqlwrapper
                 List<string> commands = new List<string>();
                 if (!String.IsNullOrEmpty(dbName))
                     commands.Add(String.Format("USE [{0}]", EscapeIdentifier(dbName)));
-                // Batches are split only on GO followed by one of these exact endings. A GO at the
-                // very end of the text, or one followed by other whitespace, stays inside the
-                // batch and is sent to the server.
-                commands.AddRange(sql.Split(new string[] { "GO\r\n", "\nGO\n\n", "GO \n", "GO\t", "\nGO\n", "GO\n\n"}, StringSplitOptions.RemoveEmptyEntries));
+                // Batches are split only on a GO at the start of a line followed by one of these
+                // exact endings. A GO at the very end of the text, or one followed by other
+                // whitespace, stays inside the batch and is sent to the server.
+                commands.AddRange(sql.Split(new string[] { "\nGO\r\n", "\nGO\n\n", "\nGO \n", "\nGO\t", "\nGO\n", "\nGO\n\n"}, StringSplitOptions.RemoveEmptyEntries));
                 foreach (var item in commands)
                 {
                     try
@@ -668,7 +670,7 @@ namespace injector.sqlwrapper
                         // The (n)(var)char and (var)binary base types take prec as their length
                         // (-1 means max), for example varchar with prec 50 becomes "varchar(50)";
                         // decimal and numeric take prec and scale; other base types take none.
-                        reader = ActiveConnection.ExecuteReader(String.Format(@"USE [{0}] SELECT name, SCHEMA_NAME() as schemaname, (SELECT name FROM sys.systypes s2 where s2.xtype = s2.xusertype and s2.xtype = s1.xtype) AS typename, prec, scale, allownulls FROM sys.systypes s1 WHERE s1.xusertype = '{1}'", EscapeIdentifier(dbName), itemID), CommandBehavior.Default);
+                        reader = ActiveConnection.ExecuteReader(String.Format(@"USE [{0}] SELECT name, SCHEMA_NAME(uid) as schemaname, (SELECT name FROM sys.systypes s2 where s2.xtype = s2.xusertype and s2.xtype = s1.xtype) AS typename, prec, scale, allownulls FROM sys.systypes s1 WHERE s1.xusertype = '{1}'", EscapeIdentifier(dbName), itemID), CommandBehavior.Default);
                         if (reader.Read())
                         {
                             string baseType = reader["typename"].ToString();
@@ -759,13 +761,14 @@ namespace injector.sqlwrapper
                                                     on ic.column_id=c.column_id and ic.object_id=c.object_id 
                                                     join sys.indexes i
                                                     on ic.object_id=i.object_id and ic.index_id = i.index_id
-                                                    where ic.object_id = {1}", EscapeIdentifier(dbName), tableId), CommandBehavior.Default);
+                                                    where ic.object_id = {1}
+                                                    order by ic.index_id, ic.is_included_column, ic.key_ordinal", EscapeIdentifier(dbName), tableId), CommandBehavior.Default);
             int lastIndex = 0;
             IndexInfo ci = new IndexInfo();
             while (reader.Read())
             {
-                // Rows are assumed to arrive grouped by index_id. The starting value 0 cannot
-                // match, because the heap entry (index_id 0) has no key columns in
+                // Rows arrive grouped by index_id, key columns in key order. The starting value 0
+                // cannot match, because the heap entry (index_id 0) has no key columns in
                 // sys.index_columns.
                 if (lastIndex == (int)reader["index_id"])
                 {
