@@ -591,10 +591,10 @@ namespace injector.sqlwrapper
                         continue;
 
                     tableFieldNames += string.Format("[{0}], ", table.Columns[i].Name);
-                    // Columns with no type are quoted as they are, with no escaping.
+                    // Columns with no type are quoted as text, with their quotes doubled.
                     if (table.Columns[i].Type == null)
-                        tableFieldValues += string.Format("'{0}', ", row.Fields[i].Value);
-                    else if (string.IsNullOrEmpty(row.Fields[i].Value.ToString()))
+                        tableFieldValues += string.Format("'{0}', ", row.Fields[i].Value.ToString().Replace("'", "''"));
+                    else if (row.Fields[i].Value is DBNull)
                         tableFieldValues += "NULL, ";
                     else if (row.Fields[i].Value is string)
                         tableFieldValues += string.Format("N'{0}', ", ((string)row.Fields[i].Value).Replace("'", "''"));
@@ -603,7 +603,7 @@ namespace injector.sqlwrapper
                     else if (row.Fields[i].Value is Guid)
                         tableFieldValues += string.Format("'{0}', ", row.Fields[i].Value);
                     else if (row.Fields[i].Value is decimal)
-                        tableFieldValues += string.Format("{0}, ", ((decimal)(row.Fields[i].Value)).ToString("0.####"));
+                        tableFieldValues += string.Format("{0}, ", ((decimal)(row.Fields[i].Value)).ToString(System.Globalization.CultureInfo.InvariantCulture));
                     else if (row.Fields[i].Value is byte[])
                         tableFieldValues += string.Format("0x{0}, ", BitConverter.ToString((byte[])row.Fields[i].Value).Replace("-", ""));
                     else
@@ -1306,10 +1306,10 @@ namespace injector.sqlwrapper
         private TableInfo GetTableSchemaFromScript(string script)
         {
             var arrayStr = new List<string>();
-            // The separators cover the GO line endings this class writes ("GO\r\n") and common
-            // LF-only variants; a GO followed by other spacing is not split and stays inside one
-            // batch.
-            arrayStr.AddRange(script.Split(new[] { "GO\r\n", "\nGO\n\n", "GO \n", "GO\t", "\nGO\n", "GO\n\n" }, StringSplitOptions.RemoveEmptyEntries));
+            // The separators cover a GO at the start of a line with the line endings this class
+            // writes ("GO\r\n") and common LF-only variants; a GO followed by other spacing is not
+            // split and stays inside one batch.
+            arrayStr.AddRange(script.Split(new[] { "\nGO\r\n", "\nGO\n\n", "\nGO \n", "\nGO\t", "\nGO\n", "\nGO\n\n" }, StringSplitOptions.RemoveEmptyEntries));
             foreach (var strScript in arrayStr)
             {
                 Match p = null;
@@ -1396,16 +1396,16 @@ namespace injector.sqlwrapper
                             switch (i)
                             {
                                 case 0:
-                                    strReg = string.Format(@"\[{0}\]\.\[{1}\]([\s\(])", tableInfo.TableName.Schema, tableInfo.TableName.Name);
+                                    strReg = string.Format(@"\[{0}\]\.\[{1}\]([\s\(])", Regex.Escape(tableInfo.TableName.Schema), Regex.Escape(tableInfo.TableName.Name));
                                     break;
                                 case 1:
-                                    strReg = string.Format(@"{0}\.{1}([\s\(])", tableInfo.TableName.Schema, tableInfo.TableName.Name);
+                                    strReg = string.Format(@"{0}\.{1}([\s\(])", Regex.Escape(tableInfo.TableName.Schema), Regex.Escape(tableInfo.TableName.Name));
                                     break;
                                 case 2:
-                                    strReg = string.Format(@"\[{0}\]([\s\(])", tableInfo.TableName.Name);
+                                    strReg = string.Format(@"\[{0}\]([\s\(])", Regex.Escape(tableInfo.TableName.Name));
                                     break;
                                 case 3:
-                                    strReg = string.Format(@"{0}([\s\(])", tableInfo.TableName.Name);
+                                    strReg = string.Format(@"{0}([\s\(])", Regex.Escape(tableInfo.TableName.Name));
                                     break;
                             }
 
@@ -1426,8 +1426,8 @@ namespace injector.sqlwrapper
                         var regExpCont = new Regex(@"CONSTRAINT\s+\[(.+?)\]\s", RegexOptions.IgnoreCase);
                         foreach (Match m in regExpCont.Matches(script))
                         {
-                            var regEx = new Regex(string.Format(@"CONSTRAINT\s+\[{0}\]\s", m.Groups[1].Value));
-                            script = regEx.Replace(script, string.Format("CONSTRAINT [{0}_{1}] ", targetTableName.Name, m.Groups[1].Value));
+                            var regEx = new Regex(string.Format(@"CONSTRAINT\s+\[{0}\]\s", Regex.Escape(m.Groups[1].Value)));
+                            script = regEx.Replace(script, string.Format("CONSTRAINT [{0}_{1}] ", targetTableName.Name, m.Groups[1].Value).Replace("$", "$$"));
 
                         }
 
@@ -1567,7 +1567,7 @@ namespace injector.sqlwrapper
             }
             catch (Exception)
             {
-                return false;
+                throw;
             }
         }
 
@@ -1594,16 +1594,16 @@ namespace injector.sqlwrapper
                         schemaTable = objManager.GetTableShema(dbInfo.Name, tableInfo.TableName);
 
                     var isExists = false;
-                    // Each scripted column must exist in the target with a type name containing
-                    // the scripted type; any miss returns false. A script with no parsed columns
-                    // returns false, and an unparsable script ends up in the catch and returns
-                    // false.
+                    // Each scripted column must exist in the target with the scripted type (a CLR
+                    // type's name may come qualified, e.g. "Shop.sys.geography"); any miss returns
+                    // false. A script with no parsed columns returns false, and an unparsable
+                    // script ends up in the catch and returns false.
                     foreach (var column in tableInfo.Columns)
                     {
                         isExists = false;
                         foreach (DataRow row in schemaTable.Rows)
                         {
-                            if (row["ColumnName"].ToString() == column.Name && row["DataTypeName"].ToString().Contains(column.Type))
+                            if (row["ColumnName"].ToString() == column.Name && (row["DataTypeName"].ToString() == column.Type || row["DataTypeName"].ToString().EndsWith("." + column.Type)))
                             {
                                 isExists = true;
                                 break;
