@@ -132,6 +132,10 @@ namespace Tests.Sql
             Assert.Equal(new[] { "1", "Ann", "12.34", "2020-04-03 10:00:00.000", "1" }, Texts(loaded[0]));
             Assert.Equal(new[] { "2", "Bob", "NULL", "NULL", "0" }, Texts(loaded[1]));
             Assert.Equal(new[] { "3", "4" }, loaded.Skip(2).Select(i => i.Data[0].Text));
+
+            // The list still holds the key violation: the next load counts its own row.
+            rows = "5" + Field + "Eve" + Field + Null + Field + Null + Field + Null + Row;
+            Assert.Equal(1u, wrapper.ExportRow(destination, Encoding.Unicode.GetBytes(rows), ref errors));
         }
     }
 }

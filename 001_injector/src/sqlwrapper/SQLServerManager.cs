@@ -448,6 +448,8 @@ namespace injector.sqlwrapper
         public int InsertBCPToTable(string dbName, ObjectName tableName, ref List<SQLServerInjectionException> errors, string filePath = "", string bcp = "")
         {
             int cnt = 0;
+            // The caller's list may hold errors of earlier calls; only this call's count below.
+            int earlierErrors = errors.Count;
             try
             {
                 DataTable schemaTable = GetTableShema(dbName, tableName);
@@ -553,10 +555,10 @@ namespace injector.sqlwrapper
                         }
                     }
                     ActiveConnection.WriteBulcDataToServer(_table, ref errors);
-                    // Every recorded error is subtracted, including schema and field conversion
-                    // errors, not only rejected rows. For example, 100 rows with 3 field errors
-                    // give 97.
-                    cnt = _table.Rows.Count - errors.Count;
+                    // Every error recorded by this call is subtracted, including schema and field
+                    // conversion errors, not only rejected rows. For example, 100 rows with 3
+                    // field errors give 97.
+                    cnt = _table.Rows.Count - (errors.Count - earlierErrors);
                 }
             }
             catch (Exception e)
