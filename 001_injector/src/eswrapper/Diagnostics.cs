@@ -416,7 +416,8 @@ namespace injector.eswrapper
                 }
                 
                 List<string> addressList = ESWUtils.GetIPListFromDomain(domain);
-                // Fewer than two resolved addresses is treated as a bad domain name.
+                // The list ends with the domain name itself, so fewer than two entries means that
+                // no address resolved: a bad domain name.
                 if (addressList.Count < 2)
                 {
                     throw new EswException("@@ESDiagnostics/DomainNameError@@");
