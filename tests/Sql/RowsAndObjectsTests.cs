@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using AsyncClient.DataTypes.Full;
 using injector.sqlwrapper;
 using Xunit;
@@ -48,6 +50,26 @@ namespace Tests.Sql
 
             Data script = wrapper.GetDataItem(next[0].Description.obj_id).Views[0];
             Assert.Equal("INSERT [sales].[Orders] ([Id], [CustomerId], [Item], [Paid])\r\n\tVALUES (101, 1, N'item 101', 1)", script.StringValue);
+
+            // A float, a time and a datetimeoffset, read on a machine whose culture writes a decimal comma.
+            SQLServerManager manager = new SQLServerManager("localhost", User, Password, false);
+            manager.CreateDb("Readings");
+            manager.ExecuteSQLScript("", "Readings", "CREATE TABLE [dbo].[Values] ([Value] [float] NULL, [At] [time] NULL, [On] [datetimeoffset] NULL)\r\nGO\r\n"
+                + "INSERT [dbo].[Values] ([Value], [At], [On]) VALUES (1.5, '10:30:00', '2020-04-03 10:00:00 +02:00')\r\nGO\r\n");
+            NodeInfo readings;
+            wrapper = Sql.Connect("Readings", out readings);
+            ObjId values = Sql.Id(Sql.Child(wrapper, Sql.Child(wrapper, readings, "Tables"), "dbo.Values"));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                script = wrapper.GetDataItem(wrapper.GetItemsFirstPage(values, ref page)[0].Description.obj_id).Views[0];
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal("INSERT [dbo].[Values] ([Value], [At], [On])\r\n\tVALUES (1.5, '10:30:00', '2020-04-03 10:00:00 +02:00')", script.StringValue);
         }
 
         [Fact]

@@ -599,15 +599,17 @@ namespace injector.sqlwrapper
                     else if (row.Fields[i].Value is string)
                         tableFieldValues += string.Format("N'{0}', ", ((string)row.Fields[i].Value).Replace("'", "''"));
                     else if (row.Fields[i].Value is DateTime)
-                        tableFieldValues += string.Format("'{0}', ", ((DateTime)(row.Fields[i].Value)).ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                    else if (row.Fields[i].Value is Guid)
+                        tableFieldValues += string.Format("'{0}', ", ((DateTime)(row.Fields[i].Value)).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
+                    else if (row.Fields[i].Value is DateTimeOffset)
+                        tableFieldValues += string.Format("'{0}', ", ((DateTimeOffset)(row.Fields[i].Value)).ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF zzz", System.Globalization.CultureInfo.InvariantCulture));
+                    else if (row.Fields[i].Value is Guid || row.Fields[i].Value is TimeSpan)
                         tableFieldValues += string.Format("'{0}', ", row.Fields[i].Value);
                     else if (row.Fields[i].Value is decimal)
                         tableFieldValues += string.Format("{0}, ", ((decimal)(row.Fields[i].Value)).ToString(System.Globalization.CultureInfo.InvariantCulture));
                     else if (row.Fields[i].Value is byte[])
                         tableFieldValues += string.Format("0x{0}, ", BitConverter.ToString((byte[])row.Fields[i].Value).Replace("-", ""));
                     else
-                        tableFieldValues += string.Format("{0}, ", row.Fields[i].Value);
+                        tableFieldValues += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, ", row.Fields[i].Value);
 
 
                 }
