@@ -742,8 +742,7 @@ namespace orui_classic
         /// <summary>
         /// Saving starts only after every requested folder that was found (with the recursive
         /// switch, and its descendants) has received all of its items and indexing has finished,
-        /// and only once.
-        /// Requested messages do not hold up the start.
+        /// and only once. Requested messages do not hold up the start.
         /// </summary>
         private void CheckPmEndCollection()
         {
